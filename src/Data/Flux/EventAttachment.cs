@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+using OmniaServer.DataLayer.V3.Events;
+
+namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Flux
+{
+    public class EventAttachment
+    {
+        public EventAttachment() { }
+
+        public List<Attachment> attachments { get; set; }
+
+        public string uniqueEventId { get; set; }
+
+        public bool IsAddedToEvent { get; set; } = false;
+        
+    }
+}

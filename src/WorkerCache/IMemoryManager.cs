@@ -1,0 +1,10 @@
+namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
+{
+    /// <summary>
+    /// Starts the memory cleanup.
+    /// </summary>
+    public interface IMemoryManager
+    {
+        void StartCleanup();
+    }
+}

@@ -7,7 +7,6 @@ using Braroro.Elvovia.TC.Omnia.FluxAdapter.Abstractions.Data;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.Data;
 using Braroro.Elvovia.TC.Libs.Abstractions.Rest;
-using Braroro.Elvovia.TC.Omnia.FluxAdapter.FluxEvents;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks;
 using Braroro.Elvovia.TC.Omnia.EventsSynchronization;
 using Braroro.Elvovia.Libs.DependencyInjection;
@@ -16,6 +15,10 @@ using Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache;
 using Braroro.Elvovia.TC.Lib.SpatialReference.SharpKml;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.Abstractions.Services;
 using Braroro.Elvovia.TC.Omnia.OmniaServerGateway.Events;
+using Braroro.Elvovia.TC.Libs.Abstractions.Logging;
+using Braroro.Elvovia.TC.Libs.Abstractions.TcpClient;
+using Braroro.Elvovia.TC.Libs.TcpClient.NetCoreServer;
+using Braroro.Elvovia.TC.Libs.TcpClient.NetCoreServer.Config;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter
 {
@@ -43,6 +46,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter
             this.RegisterConfig<ITaskEventsManagementConfig, TaskEventsManagementConfig>();
             this.RegisterConfig<IDetectorsCacheConfig, DetectorsCacheConfig>();
             this.RegisterConfig<IRestClientConfiguration, FluxRestConfig>();
+            // Every task gets its own TCP client to the first configured Flux server.
+            this.RegisterConfig<ITcpClientConfiguration, FluxServersConfig>();
+            this.RegisterType<ITcpClient, SocketTcpClient>();
 
             // The options are built once and registered as an instance, so every context created
             // by the factory points at the same SQLite file, resolved relative to the working
@@ -55,6 +61,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter
             // operation instead of sharing one long-lived context.
             var dbContextFactory = new FluxAdapterDbContextFactory(dbContextOptions);
             this.RegisterInstance<IDbContextFactory<FluxAdapterDbContext>>(dbContextFactory);
+            this.RegisterType<FluxAdapterDbContext, FluxAdapterDbContext>();
+            using (var dbContext = dbContextFactory.CreateDbContext())
+            {
+                Logger.Info(dbContext.Database.EnsureCreated() ? "fluxadapter.db made" : "fluxadapter.db found");
+            }
 
             RegisterType<IAssetDbRepository, AssetDbRepository>();
             this.RegisterType<IRequestHistoryDataDbRepository, RequestHistoryDataDbRepository>();

@@ -3,7 +3,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Config
     /// <summary>
     /// Settings for loading the adapter's own assets into the detectors cache from configuration.
     /// </summary>
-    public interface IDetectorsCacheConfig
+    public partial interface IDetectorsCacheConfig
     {
         /// <summary>
         /// Enables the loading of assets related to the adapter from configuration.
@@ -13,9 +13,5 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Config
         /// Type of asset.
         /// </summary>
         public string DeviceType { get; }
-        /// <summary>
-        /// Flux SystemUID.
-        /// </summary>
-        public string SystemUID { get; }
     }
 }

@@ -3,7 +3,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Config
     /// <summary>
     /// Names the one system whose assets the detectors cache keeps; comparisons ignore case.
     /// </summary>
-    public interface IDetectorsCacheConfig
+    public partial interface IDetectorsCacheConfig
     {
         /// <summary>
         /// The system UID

@@ -348,7 +348,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
             }
         }
 
-        private IntegratedDataHistory CalcAggregateDataHistory(DataHistory dataHistory)
+        public static IntegratedDataHistory CalcAggregateDataHistory(DataHistory dataHistory)
         {
             IntegratedDataHistory aggregatedHistory = new IntegratedDataHistory();
 
@@ -363,8 +363,12 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
                 speedSum += (dataHistoryClass.NumVehicles * dataHistoryClass.Speed);
             }
 
-            aggregatedHistory.GapTime = (gapTimeWeightedSum / 10.0) / aggregatedHistory.NumVehicles;
-            aggregatedHistory.Speed = speedSum / aggregatedHistory.NumVehicles;
+            // With no vehicles there is no mean: speed and gap time stay 0 rather than NaN.
+            if (aggregatedHistory.NumVehicles > 0)
+            {
+                aggregatedHistory.GapTime = (gapTimeWeightedSum / 10.0) / aggregatedHistory.NumVehicles;
+                aggregatedHistory.Speed = speedSum / aggregatedHistory.NumVehicles;
+            }
 
             return aggregatedHistory;
         }

@@ -37,7 +37,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         {
             // Each tick flushes whatever alarms the cache holds; an empty cache still logs the
             // work line below.
-            alarmCache.Flush();
+            alarmCache.Flush(config.AlarmQueue);
 
             // Log evidence of work being done for diagnostic purposes,
             Logger.Info("Work done."); 

@@ -192,11 +192,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
         private void HandleDetectorEvent(FluxResponse fluxResponse, List<DiagnosticStatus> collectedStatuses)
         {
-            // Only NotRecording and CommunicationError can produce "Down", and only when Active is
+            // Only NoVideo and CommunicationError can produce "Down", and only when Active is
             // exactly true. A null or false Active, or any other event type, gives "Up".
             var activityStatus = fluxResponse.EventType switch
             {
-                FluxEventType.NotRecording or FluxEventType.CommunicationError => fluxResponse.Active == true ? "Down" : "Up",
+                FluxEventType.NoVideo or FluxEventType.CommunicationError => fluxResponse.Active == true ? "Down" : "Up",
                 _ => "Up"
             };
 

@@ -106,7 +106,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             // Both caches are flushed at the start of each timer tick, before the TCP handlers are
             // attached and the connection is opened.
             eventsCache.Flush();
-            alarmCache.Flush();
+            alarmCache.Flush(config.QueueAlarm);
             // will handle media handle etc
             Logger.Info("Send REQUEST_EVENT_DATA_HISTORY");
             // Handle msg from flux

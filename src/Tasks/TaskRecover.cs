@@ -119,7 +119,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             {
                 Logger.Info($"Recover {request.DetectionUnitId} from {request.StartTimestamp} to {request.EndTimestamp}");
                 tcpClient.Send(new FluxRequest(
-                    FluxRequestType.SetDataHistoryRequest,
+                    FluxRequestType.IntegratedDataHistory,
                     FluxDeviceType.Detector,
                     Utils.ConvertIntervalType(request.IntervalAggregateData),
                     request.StartTimestamp,
@@ -152,7 +152,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             if (fluxResponse.ResponseType == FluxResponseType.IntegratedDataHistory)
             {
                 Logger.Info($"Flux says {fluxResponse.ResponseType}, {fluxResponse.NumRecords} records");
-                var measures = new List<Measurement>();
                 RequestHistoryDataDb request = null;
                 lock (requestHistoryDataDbRepository)
                 {
@@ -162,71 +161,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                     r.DetectionUnitId == fluxResponse.DeviceId && r.StartTimestamp == fluxResponse.BeginTimestamp).FirstOrDefault();
                 }
 
-                // The device is expected to be a known detector asset; the lookup result is used
-                // without a null check, unlike the lane lookup below.
-                var measurementClassifications = statusMap.Asset.Get(new AssetExternalKey(fluxResponse.DeviceId.ToString(), base.config.FluxSystemUID, AssetType.Detector)).MeasurementClassifications;
-
-                foreach (var dataHistory in fluxResponse.DataHistory)
-                {
-                    var aUapdator = statusMap.Asset.Get(new AssetExternalKey(dataHistory.ZoneId.ToString(), config.FluxSystemUID, AssetType.Lane));
-                    // Zones without a matching lane asset are logged and left out, so the
-                    // published collection can hold fewer measurements than the reply has records.
-                    if (aUapdator == null)
-                    {
-                        Logger.Warn($"Unknown device {dataHistory}");
-                        continue;
-                    }
-
-                    // Creiamo una misura per ogni UApdator della LANE
-                    var measurement = new Measurement
-                    {
-                        Type = MeasurementType.Sensor,
-                        DataType = MeasurementDataType.Averaged,
-                        MeasurementTime = fluxResponse.EndTimestamp,
-                        AssociatedAsset = aUapdator.Uid,
-                        Samples = new List<Sample>
-                        {
-                            SampleFactory( fluxResponse.EndTimestamp, dataHistory.Confidence, SampleType.NumberOfVehicles, SampleUnitType.None,dataHistory.AggregatedHistory.NumVehicles),
-                            SampleFactory(fluxResponse.EndTimestamp,  dataHistory.Confidence, SampleType.Speed, SampleUnitType.KilometresPerHour,dataHistory.AggregatedHistory.Speed),
-                            SampleFactory(fluxResponse.EndTimestamp,  dataHistory.Confidence, SampleType.Headway,  SampleUnitType.Seconds,dataHistory.AggregatedHistory.GapTime)
-                        }
-                    };
-
-                    // Create a measurement-classification item for each class
-
-
-                    measurement.Classifications = new List<MeasurementClassificationData>();
-
-                    // Classes are matched by position: the n-th entry of DataHistoryClasses maps
-                    // to the n-th configured MeasurementClassification UID for the detector, so
-                    // the detector's class order and the asset configuration must agree.
-                    int classIndex = 0;
-                    foreach (var classData in dataHistory.DataHistoryClasses)
-                    {
-                        // Once the index passes the configured list, every later class is also
-                        // skipped, because classIndex is only advanced after a class is added.
-                        if (classIndex >= measurementClassifications.Count)
-                        {
-                            Logger.Warn($"MeasurementClassification #{classIndex} not available for device {aUapdator.Uid}, skipping class!");
-                            continue;
-                        }
-                        var measurementClassification = new MeasurementClassificationData
-                        {
-                            UId = measurementClassifications[classIndex],
-                            Samples = new List<Sample>
-                            {
-                                SampleFactory( fluxResponse.EndTimestamp, dataHistory.Confidence, SampleType.NumberOfVehicles, SampleUnitType.None,classData.NumVehicles),
-                                SampleFactory(fluxResponse.EndTimestamp,  dataHistory.Confidence, SampleType.Speed, SampleUnitType.KilometresPerHour,classData.Speed),
-                                SampleFactory(fluxResponse.EndTimestamp,  dataHistory.Confidence, SampleType.Headway,  SampleUnitType.Seconds,classData.GapTime)
-                            }
-                        };
-                        measurement.Classifications.Add(measurementClassification);
-                        ++classIndex;
-                    }
-
-
-                    measures.Add(measurement);
-                }
+                var measures = BuildMeasurements(fluxResponse.DeviceId, fluxResponse.EndTimestamp, config.IntervalAggregateData, fluxResponse.DataHistory);
 
                 // The request is deleted before the measures are published, so if the send fails
                 // the data is not requested again.
@@ -241,18 +176,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             }
         }
 
-
-        private Sample SampleFactory(DateTime endTimestamp, int confidence, SampleType sampleType, SampleUnitType sampleUnit, object value)
-        {
-            return new Sample
-            {
-                SampleTime = endTimestamp,
-                Period = config.IntervalAggregateData,
-                Accuracy = confidence * 10,
-                Type = new SampleTypeInfo { Type = sampleType, Unit = sampleUnit },
-                Value = value.ToString()
-            };
-        }
 
     }
 }

@@ -102,6 +102,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
             Task.Run(async () => await ProcessEventsInBackgroundWithRetryAsync());
         }
 
+        public void Flush()
+        {
+            ProcessEventsInBackgroundWithRetryAsync().GetAwaiter().GetResult();
+        }
+
         /// <summary>
         /// Drains the whole queue as one batch and sends it. Up to 3 attempts are made, 2000 ms
         /// apart, so at most 4000 ms of waiting is added. Returns early when the queue is empty.

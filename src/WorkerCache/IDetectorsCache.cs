@@ -6,7 +6,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
     /// <summary>
     /// Interface to implement the DetectorCache, handle to get detectionUnit , traffic detectors and video based incident detectors 
     /// </summary>
-    public interface IDetectorsCache
+    public partial interface IDetectorsCache
     {
         /// <summary>
         /// Get a unit from its IP address

@@ -19,5 +19,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// </summary>
         void CloseEventFromField(string closedEventId);
         Task UpdateServerEventsCacheAsync();
+        /// <summary>
+        /// Sends the events cached now to the server.
+        /// </summary>
+        void Flush();
     }
 }

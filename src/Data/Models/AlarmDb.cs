@@ -3,7 +3,7 @@ using System;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Models
 {
-    public class AlarmDb : IAlarmDb
+    public class AlarmDb : IAlarmDb, IPersistenceEntity
     {
         public int Id { get; set; }
 

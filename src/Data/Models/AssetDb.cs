@@ -4,7 +4,7 @@ using System;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Models
 {
-    public class AssetDb : IAssetDb
+    public class AssetDb : IAssetDb, IPersistenceEntity
     {
         public int AssetKey { get; set; }
 

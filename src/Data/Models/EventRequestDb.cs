@@ -3,7 +3,7 @@ using System;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Models
 {
-    public class EventRequestDb : IEventRequestDb
+    public class EventRequestDb : IEventRequestDb, IPersistenceEntity
     {
         public int Id { get; set; }
 

@@ -3,7 +3,7 @@ using System;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Models
 {
-    public class RequestHistoryDataDb : IRequestHistoryDataDb
+    public class RequestHistoryDataDb : IRequestHistoryDataDb, IPersistenceEntity
     {
         public int Id { get; set; }
 

@@ -12,7 +12,6 @@ using Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache;
 using System;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 {
@@ -38,16 +37,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             this.requestHistoryDataDbRepository = requestHistoryDataDbRepository ?? throw new ArgumentNullException(nameof(requestHistoryDataDbRepository));
             this.fluxAdapterConfig = fluxAdapterConfig ?? throw new ArgumentNullException(nameof(fluxAdapterConfig));
             this.detectorsCache = detectorsCache ?? throw new ArgumentNullException(nameof(detectorsCache));
-        }
-
-        protected override Task ExecuteAsync(CancellationToken cancellationToken)
-        {
-            if (!config.Enabled)
-            {
-                return Task.CompletedTask;
-            }
-
-            return base.ExecuteAsync(cancellationToken);
         }
 
         /// <summary>

@@ -8,8 +8,6 @@ using Braroro.Elvovia.TC.Omnia.FluxAdapter.Data;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache;
 using System;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 {
@@ -27,16 +25,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         {
             this.detectorsCache = detectorsCache ?? throw new ArgumentNullException(nameof(detectorsCache));
             this.eventsCache = eventsCache ?? throw new ArgumentNullException(nameof(eventsCache));
-        }
-
-        protected override Task ExecuteAsync(CancellationToken cancellationToken)
-        {
-            if (!config.Enabled)
-            {
-                return Task.CompletedTask;
-            }
-
-            return base.ExecuteAsync(cancellationToken);
         }
 
         /// <summary>

@@ -9,8 +9,6 @@ using Braroro.Elvovia.TC.Omnia.FluxAdapter.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 {
@@ -29,16 +27,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             IAssetDbRepository assetDbRepository)
             : base(config, tcpClient, messageBroker, statusMap, assetDbRepository)
         {
-        }
-
-        protected override Task ExecuteAsync(CancellationToken cancellationToken)
-        {
-            if (!config.Enabled)
-            {
-                return Task.CompletedTask;
-            }
-
-            return base.ExecuteAsync(cancellationToken);
         }
 
         protected override void OnFluxResponse(FluxResponse fluxResponse)

@@ -70,10 +70,16 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         }
 
         /// <summary>
-        /// Subscribes to the task's queues, connects to the Flux server and starts the timer.
+        /// Unless the task is disabled, subscribes to the task's queues, connects to the Flux
+        /// server and starts the timer.
         /// </summary>
         protected override Task ExecuteAsync(CancellationToken cancellationToken)
         {
+            if (!config.Enabled)
+            {
+                return Task.CompletedTask;
+            }
+
             if (config.Queues != null && config.Queues.Count > 0)
             {
                 messageBroker.Name = GetType().Name;

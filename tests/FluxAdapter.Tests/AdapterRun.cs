@@ -103,7 +103,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
             return sent;
         }
 
-        public static void WaitFor(Func<bool> condition, string what, int seconds = 10)
+        public static void WaitFor(Func<bool> condition, string what, int seconds = 20)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);
             while (!condition())

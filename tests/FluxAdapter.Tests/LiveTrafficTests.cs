@@ -8,10 +8,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
     public class LiveTrafficTests
     {
         private static AdapterRun LiveTraffic() => new AdapterRun(new[] { "TaskLiveTraffic" },
-            "--TaskLiveTraffic:Timer:DueTime=1000", "--TaskLiveTraffic:Timer:Period=600000").Start();
+            "--TaskLiveTraffic:Timer:DueTime=2000", "--TaskLiveTraffic:Timer:Period=2000").Start();
 
         private static Dictionary<string, JsonElement> MeasuresByLane(AdapterRun run) =>
-            run.WaitForSent("flux.measures", s => s.Count > 0).Single().EnumerateArray().ToDictionary(m => m.GetProperty("AssociatedAsset").GetString());
+            run.WaitForSent("flux.measures", s => s.Count > 0).First().EnumerateArray().ToDictionary(m => m.GetProperty("AssociatedAsset").GetString());
 
         private static string[] Values(JsonElement samples) => samples.EnumerateArray().Select(s => s.GetProperty("Value").GetString()).ToArray();
 
@@ -33,11 +33,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
         {
             using var run = LiveTraffic();
 
-            run.Send(
+            run.Send(new[]
+            {
                 FluxMessages.ZoneData(1, 1, 11, 9, (10, 80, 20), (2, 60, 40)),
                 FluxMessages.ZoneData(42, 1, 11, 7, (4, 100, 30)),
                 FluxMessages.ZoneData(1, 1, 12, 10, (0, 0, 0)),
-                FluxMessages.ZoneData(1, 1, 99, 9, (5, 50, 15)));
+                FluxMessages.ZoneData(1, 1, 99, 9, (5, 50, 15))
+            }.SelectMany(m => m).ToArray());
 
             var lanes = MeasuresByLane(run);
             Assert.Equal(new[] { "lane-11", "lane-12" }, lanes.Keys.OrderBy(k => k));

@@ -1,3 +1,4 @@
+// Part of the stand-in for the Flux video-detection server (see Program.cs): one adapter connection.
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 

@@ -1,3 +1,4 @@
+// Part of the stand-in for the Flux video-detection server (see Program.cs): the input file and wire helpers.
 namespace FluxServerStandIn;
 
 /// <summary>One usable line of the input file: either a message to send or a pause.</summary>

@@ -23,9 +23,7 @@ namespace Braroro.Elvovia.Libs.DependencyInjection
     /// </summary>
     public interface IDependencyRegistrar
     {
-        void RegisterType<TInterface, TImplementation>() where TInterface : class where TImplementation : class, TInterface;
         void RegisterTypeAsSingleton<TInterface, TImplementation>() where TInterface : class where TImplementation : class, TInterface;
-        void RegisterInstance<TInterface>(TInterface instance) where TInterface : class;
     }
 }
 

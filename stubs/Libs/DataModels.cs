@@ -115,8 +115,6 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
 
     public class DiagnosticStatusCollection : List<DiagnosticStatus>
     {
-        public DiagnosticStatusCollection() { }
-
         public DiagnosticStatusCollection(IEnumerable<DiagnosticStatus> statuses) : base(statuses) { }
     }
 
@@ -175,8 +173,6 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
 
     public class MeasurementCollection : List<Measurement>
     {
-        public MeasurementCollection() { }
-
         public MeasurementCollection(IEnumerable<Measurement> measurements) : base(measurements) { }
     }
 }
@@ -184,12 +180,10 @@ namespace Braroro.Elvovia.TC.Libs.DataModels
 namespace Braroro.Elvovia.TC.Libs.DataModels.Geography
 {
     /// <summary>
-    /// A GeoJSON-like geometry: its type and its [longitude, latitude] positions.
+    /// A GeoJSON-like geometry: its [longitude, latitude] positions.
     /// </summary>
     public class Geometry
     {
-        public string Type { get; set; }
-
         public List<List<double>> Coordinates { get; set; } = new List<List<double>>();
     }
 
@@ -240,8 +234,6 @@ namespace Braroro.Italia.TC.Libs.GeoJson
 {
     public class GeoLineString
     {
-        public string Type => "LineString";
-
         public List<List<double>> Coordinates { get; set; } = new List<List<double>>();
     }
 }

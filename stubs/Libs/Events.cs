@@ -177,8 +177,6 @@ namespace Braroro.Elvovia.TC.Omnia.OmniaServerGateway.Events
 
     public class EventTerminationResult
     {
-        public string Uuid { get; set; }
-
         public bool Success { get; set; }
     }
 }
@@ -246,7 +244,7 @@ namespace Braroro.Elvovia.TC.Omnia.EventsSynchronization
                         Logger.Info($"Synchronizer: event {request.Uuid} terminated");
                     }
 
-                    return new EventTerminationResult { Uuid = request.Uuid, Success = stored != null };
+                    return new EventTerminationResult { Success = stored != null };
                 }).ToArray();
                 Write();
                 return results;

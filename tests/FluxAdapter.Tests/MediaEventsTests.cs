@@ -189,7 +189,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
             public EventTerminationResult[] Terminate(EventTerminateOrCloseRequest[] requests)
             {
                 Tries++;
-                return requests.Select(r => new EventTerminationResult { Uuid = r.Uuid, Success = success }).ToArray();
+                return requests.Select(_ => new EventTerminationResult { Success = success }).ToArray();
             }
         }
     }

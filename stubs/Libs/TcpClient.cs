@@ -80,7 +80,8 @@ namespace Braroro.Elvovia.TC.Libs.TcpClient.NetCoreServer
                     socket.Connect(config.Server, config.Port);
                     Logger.Info($"TCP client connected to {config.Server}:{config.Port}");
                     var connected = socket;
-                    Task.Run(() => ReadLoop(connected));
+                    // The blocking reads get a thread of their own rather than one of the pool's.
+                    Task.Factory.StartNew(() => ReadLoop(connected), TaskCreationOptions.LongRunning);
                 }
                 catch (SocketException ex)
                 {

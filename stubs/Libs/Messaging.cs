@@ -69,7 +69,7 @@ namespace Braroro.Elvovia.TC.Libs.Messaging
                 File.AppendAllText(Path.Combine(outputFolder, queue + ".jsonl"), body + Environment.NewLine);
             }
 
-            Logger.Info($"Broker {Name}: sent {message?.GetType().Name} to {queue}");
+            Logger.Info($"Sent {message?.GetType().Name} to {queue}", Name);
             if (subscribers.TryGetValue(queue, out var brokers))
             {
                 foreach (var broker in brokers.Distinct())

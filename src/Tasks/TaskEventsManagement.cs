@@ -6,6 +6,7 @@ using Braroro.Elvovia.TC.Omnia.FluxAdapter.Abstractions.Data;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.Data;
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache;
+using OmniaServer.DataLayer.V5.Events;
 using System;
 using System.Linq;
 
@@ -50,8 +51,14 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             }
 
             var uniqueEventId = $"{detectionUnit.Id}{fluxResponse.EventId}";
-            var serverEvent = eventsCache.GetAllCurrentServerCacheEvents()
-                .FirstOrDefault(e => e.Parameters?.Any(p => p.Key == "Uuid" && p.Value == uniqueEventId) == true);
+            var serverEvent = FindServerEvent(uniqueEventId);
+            if (serverEvent == null)
+            {
+                // The window is reloaded only every 30 s: an event stored since then is not in it yet.
+                eventsCache.UpdateServerEventsCacheAsync().GetAwaiter().GetResult();
+                serverEvent = FindServerEvent(uniqueEventId);
+            }
+
             if (serverEvent == null)
             {
                 Logger.Info($"No open event {uniqueEventId} to close", nameof(OnFluxResponse));
@@ -60,6 +67,12 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
             Logger.Info($"Flux ended event {uniqueEventId}: closing server event {serverEvent.Uuid}", nameof(OnFluxResponse));
             eventsCache.CloseEventFromField(serverEvent.Uuid);
+        }
+
+        private Event FindServerEvent(string uniqueEventId)
+        {
+            return eventsCache.GetAllCurrentServerCacheEvents()
+                .FirstOrDefault(e => e.Parameters?.Any(p => p.Key == "Uuid" && p.Value == uniqueEventId) == true);
         }
     }
 }

@@ -155,7 +155,8 @@ namespace Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting
 {
     /// <summary>
     /// Base of the hosted services: a background service with a timer that calls
-    /// <see cref="OnTimerElapsed"/>. Ticks never overlap: the next one is armed when a tick ends.
+    /// <see cref="OnTimerElapsed"/>. Ticks never overlap: when a tick ends, the next one is armed
+    /// <c>Period</c> after that tick's start (at once when the tick took longer), so ticks keep their place.
     /// </summary>
     public abstract class HostedServiceBase : BackgroundService
     {
@@ -170,6 +171,7 @@ namespace Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting
 
             timer = new Timer(_ =>
             {
+                var started = Environment.TickCount64;
                 try
                 {
                     OnTimerElapsed(null);
@@ -181,7 +183,7 @@ namespace Braroro.Elvovia.TC.Libs.Abstractions.ServiceHosting
 
                 try
                 {
-                    timer.Change(options.Period, Timeout.Infinite);
+                    timer.Change(Math.Max(0, options.Period - (Environment.TickCount64 - started)), Timeout.Infinite);
                 }
                 catch (ObjectDisposedException)
                 {

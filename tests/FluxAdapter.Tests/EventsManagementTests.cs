@@ -10,7 +10,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
     /// </summary>
     public class EventsManagementTests
     {
-        private static async Task<AdapterRun> TwoOpenEvents()
+        private static AdapterRun TwoOpenEvents()
         {
             var run = Media(0, "TaskEventsManagement");
             run.Send(
@@ -18,7 +18,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
                 FluxMessages.MediaReady(2, 301, 24, true, Image("PWI_02_301.jpg")));
             WaitForEvent(run, "102300");
             WaitForEvent(run, "102301");
-            await run.Get<IEventsCache>().UpdateServerEventsCacheAsync();
             return run;
         }
 
@@ -32,7 +31,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
         [Fact]
         public async Task AnEndedEventClosesItsOpenServerEvent()
         {
-            using var run = await TwoOpenEvents();
+            using var run = TwoOpenEvents();
 
             run.Send(FluxMessages.DetectorEvent(2, 300, 4, false));
             await TerminateRequested(run);
@@ -47,7 +46,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
         [InlineData(2, 300, true)]   // still active
         public async Task NoticesThatCloseNothing(int deviceId, uint eventId, bool active)
         {
-            using var run = await TwoOpenEvents();
+            using var run = TwoOpenEvents();
 
             run.Send(FluxMessages.DetectorEvent(deviceId, eventId, 4, active), FluxMessages.MediaReady(2, 301, 24, false, ""));
             await TerminateRequested(run);

@@ -117,7 +117,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
             {
                 // Bytes 26 to 280 (255 bytes), since the range end is exclusive.
                 string media = Utils.BytesToString(message[26..281]);
-                Logger.Info($"Image Received {Header.Timestamp.ToLocalTime():dd/MM/yyyy HH:mm:ss}]: DeviceId {Header.DeviceId}, EventId {EventId}, EventType {EventType}, MediaReference {ImageReference ?? VideoReference}");
                 // A text with neither marker leaves both references null.
                 if (media.Contains("eventImageId"))
                 {
@@ -127,6 +126,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
                 {
                     VideoReference = media;
                 }
+                Logger.Info($"Image Received {Header.Timestamp.ToLocalTime():dd/MM/yyyy HH:mm:ss}]: DeviceId {Header.DeviceId}, EventId {EventId}, EventType {EventType}, MediaReference {ImageReference ?? VideoReference}");
             }
             catch (ArgumentOutOfRangeException e)
             {

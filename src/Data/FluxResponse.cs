@@ -132,7 +132,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
             EventId = Utils.ComposeBytes(this.Message[16], this.Message[17], this.Message[18], this.Message[19]);
             EventType = (FluxEventType)this.Message[20];
             ZoneReference = this.Message[21];
-            ZoneId = (this.Message[22] * 10) + this.Message[23];
+            ZoneId = Utils.ComposeBytes(this.Message[22], this.Message[23]);
             Active = this.Message[24] == 1;
             Level = this.Message[25];
         }
@@ -192,7 +192,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
         public void ParseIntegratedAndFlowData()
         {
             int startIndex = 0;
-            int expectedLength = 160; // Minimum length for header and some data
+            int expectedLength = 30; // Minimum length for header and fields up to the class count
 
             if (startIndex + expectedLength > Message.Length)
             {
@@ -263,6 +263,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
             {
                 // Handle unexpected data issues
                 Logger.Error($"IndexOutOfRangeException in ParseIntegratedAndFlowData. Message: {ex.Message}", nameof(ParseIntegratedAndFlowData));
+                throw;
             }
         }
 

@@ -148,7 +148,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 							foreach (Asset asst in units)
 							{
 								// Get the List of Children Assets Under Subsystem
-								if ((int)asst.Parameters.Where(p => p.Key == "DetectionUnitId").FirstOrDefault().Value == associatedUnitId)
+								if ((int?)asst.Parameters.Where(p => p.Key == "DetectionUnitId").FirstOrDefault()?.Value == associatedUnitId)
 									{
 										childUnits.Add(asst);
 									}

@@ -159,15 +159,16 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             if (!_assetDiagnostics.Any())
                 return;
 
-            // The collection is built from a snapshot of the current values. A status stored by
-            // the reader loop between this line and Clear is removed without being sent.
+            // The collection is built from a snapshot of the current values.
             var collection = new DiagnosticStatusCollection(_assetDiagnostics.Values);
             messageBroker.Send(config.QueueStatus, collection);
             Logger.Info($"Sent {collection.Count()} diagnostic statuses.");
 
             // Each timer cycle publishes only the statuses gathered since the previous cycle. If
-            // nothing arrived, nothing is sent.
-            _assetDiagnostics.Clear();
+            // nothing arrived, nothing is sent. Only the sent entries are removed, so a status
+            // stored by the reader loop meanwhile waits for the next cycle.
+            foreach (var sent in collection)
+                _assetDiagnostics.TryRemove(new KeyValuePair<string, DiagnosticStatus>(sent.AssociatedAsset, sent));
         }
 
         private void UpdateAssetDiagnostics(List<DiagnosticStatus> collectedStatuses)
@@ -237,7 +238,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
                 foreach (var detector in child)
                 {
-                    var detectorStatus = BuildDiagnosticStatus(parent, activityStatus, collectedStatuses);
+                    var detectorStatus = BuildDiagnosticStatus(detector, activityStatus, collectedStatuses);
                     _assetDiagnostics[detectorStatus.AssociatedAsset] = detectorStatus;
 
                     Logger.Info($"Collected detector-level status for detector {detector.Id} under unit {parent.Uid}: {activityStatus}");
@@ -246,13 +247,16 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         }
 
         /// <summary>
-        /// Any response received from the device counts as evidence that the unit and its managed
-        /// assets are reachable, so all of them are marked "Up". When this runs after a "Down"
-        /// event, this pass sets the same unit back to "Up" in the cache, because this pass comes
-        /// later.
+        /// Any response received from the device other than a detector event counts as evidence
+        /// that the unit and its managed assets are reachable, so all of them are marked "Up". A
+        /// detector event sets its own status in HandleDetectorEvent, which this pass leaves as it
+        /// is.
         /// </summary>
         private void HandleZoneData(FluxResponse fluxResponse, List<DiagnosticStatus> collectedStatuses)
         {
+            if (fluxResponse.ResponseType == FluxResponseType.DetectorEvent)
+                return;
+
             var parent = _detectorsCache.GetDetectionUnitByExternalId(fluxResponse.DeviceId.ToString());
             if (parent == null || string.IsNullOrWhiteSpace(parent.Uid))
                 return;
@@ -287,12 +291,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 var parentStatus = BuildDiagnosticStatus(parent, "Up", collectedStatuses);
                 _assetDiagnostics[parentStatus.AssociatedAsset] = parentStatus;
 
-                var allDetectors = _detectorsCache.GetDetectionUnitByExternalId(dh.DeviceId.ToString());
-                if (allDetectors == null || string.IsNullOrWhiteSpace(allDetectors.Uid))
-                    continue;
-
-                var status = BuildDiagnosticStatus(allDetectors, "Up", collectedStatuses);
-                _assetDiagnostics[status.AssociatedAsset] = status;
+                foreach (var detector in _detectorsCache.GetDetectionUnitDetectors(parent.Id))
+                {
+                    var status = BuildDiagnosticStatus(detector, "Up", collectedStatuses);
+                    _assetDiagnostics[status.AssociatedAsset] = status;
+                }
 
                 foreach (var assetType in _assetsTypeToManage)
                 {
@@ -399,7 +402,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             }
             else
             {
-                CloseAllDiagnosticAlarmsDifferentThanCurrent(parent, "DIAGNOSTIC", "DEVICE_TIME", "Device Time");
+                CloseAllDiagnosticAlarmsDifferentThanCurrent(parent, "DEVICE_TIME", "Device Time", "Device time out of sync");
             }
 
             if (fluxResponse.EventType.HasValue && IsAlarmEventType(fluxResponse.EventType))

@@ -243,7 +243,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                             {
                                 Coordinates = new List<List<double>>
                                 {
-                                    new List<double>(){ 40.7128, 74.0060 }
+                                    new List<double>(){ -74.0060, 40.7128 }
                                 }
                             }
                         };
@@ -279,7 +279,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                             break;
                         default:
                             #region handle alarms
-                            if ((bool)fluxResponse.Active)
+                            if (fluxResponse.Active == true)
                             {
                                 PrepareAlarm(alertObj, fluxResponse, (long)fluxResponse.EventId, detectionunit);
                             }
@@ -296,7 +296,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
                     // Save for future reference
                     // save in cache
-                    if ((bool)fluxResponse.Active && !string.IsNullOrWhiteSpace(alertObj.AssociatedAsset))
+                    if (fluxResponse.Active == true && !string.IsNullOrWhiteSpace(alertObj.AssociatedAsset))
                     {
                         alarmCache.SetAlarm(alertObj);
                         Logger.Info("Alarm with event id " + alertObj.ExternalId + " saved on alarms cache");
@@ -311,15 +311,15 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
         private void PrepareEvent(Event obj, FluxResponse fluxResponse, Asset detectionunit, string? isPreview, FluxEventType eventType)
         {
-            // Any exception while building the event is logged and swallowed. The caller still
-            // caches whatever parts of the event were filled before the failure.
+            // Any exception while building the event is logged and rethrown, so the caller does
+            // not cache a half-built event.
             try
             {
                 // Try to get media from  /tms-flux/media/eventImage.jsp?eventImageId=DL7_P040_20240205T120911.80_30177.jpg
                 // Get the media from the flux server and the value of eventImageId from media reference
                 // Pass this value in function and get it
 
-                RetrieveMediaContentAsync(obj,isPreview);
+                RetrieveMediaContentAsync(obj,isPreview).GetAwaiter().GetResult();
 
                 MapEventWithMistic(obj, (int)eventType);
                 switch (eventType)
@@ -345,7 +345,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 obj.IncidentAttributes = new perant.Situation();
                 // The status id comes from GetEventStatus, so an open detection maps to "A" and a
                 // closed one to "T".
-                obj.Status = new perant.Status { Id = GetEventStatus((bool)fluxResponse.Active) };
+                obj.Status = new perant.Status { Id = GetEventStatus(fluxResponse.Active) };
                 obj.StartTime = new StartTime { Value = fluxResponse.Timestamp };
                 // version 5 oftborn link closed events
 
@@ -377,6 +377,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             catch (Exception e)
             {
                 Logger.Error($"Error PrepareEvent flux detection unit id  {fluxResponse.DeviceId} _ {e.Message}");
+                throw;
             }
 
         }

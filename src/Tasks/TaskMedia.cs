@@ -60,11 +60,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         private readonly IFluxEventConfig adapterConfig;
 
         /// <summary>
-        /// Holds hashes of events already turned into records, so a repeated EventId from the same
-        /// unit is dropped. Entries are only ever added, so the set grows for the life of the task.
-        /// Two distinct ids with equal hashes would wrongly count as duplicates.
+        /// Holds the ids of events already turned into records, so a repeated EventId from the
+        /// same unit is dropped. Its hourly cleanup forgets ids older than six hours.
         /// </summary>
-        private readonly ConcurrentDictionary<int, bool> processedEventHashes = new ConcurrentDictionary<int, bool>();
+        private readonly IMemoryManager memoryManager;
 
         private readonly IRestClientConfiguration restConfig;
         private readonly IDetectorsCache detectorsCache;
@@ -86,6 +85,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// <param name="alarmCache">Cache object for server active alarm events</param>
         /// <param name="alarmManagerClient">Client to interact with server active alarm events</param>
         /// <param name="adapterConfig"></param>
+        /// <param name="memoryManager">Store of the processed event ids</param>
         /// <exception cref="ArgumentNullException">
         ///     Thrown if any of the required arguments are null.
         /// </exception>
@@ -94,9 +94,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             IAssetDbRepository assetDbRepository, IDetectorsCache detectorsCache,
             IEventsCache eventsCache, ITcpClientConfiguration tcpClientConfiguration,
             IRestClientConfiguration restConfig, IAlarmCache alarmCache, IAlarmManagerClient alarmManagerClient,
-            IFluxEventConfig adapterConfig)
+            IFluxEventConfig adapterConfig, IMemoryManager memoryManager)
             : base(config, tcpClient, messageBroker, statusMap, assetDbRepository, adapterConfig)
         {
+            this.memoryManager = memoryManager ?? throw new ArgumentNullException(nameof(memoryManager));
             this.detectorsCache = detectorsCache ?? throw new ArgumentNullException(nameof(detectorsCache));
             this.eventsCache = eventsCache ?? throw new ArgumentNullException(nameof(eventsCache));
             this.tcpClientConfiguration =
@@ -187,7 +188,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 return;
             }
 
-            if (!IsEventTypeConfigured(fluxResponse.EventType, fluxResponse.Level))
+            if (!IsEventTypeConfigured(fluxResponse.EventType, GetServiceLevelConfig(fluxResponse.Level)))
             {
                 Logger.Info($"Event with type {fluxResponse.EventType} is not configured.", nameof(HandleDetectorEventAsync));
                 return;
@@ -244,7 +245,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             Logger.Debug($"Generated event hash: {eventHash} for EventId: {uniqueEventId}", nameof(HandleDetectorEventAsync));
 
             // Check for duplicate events
-            if (!processedEventHashes.TryAdd(eventHash, true)) // Duplicate detected
+            if (!memoryManager.TryAddProcessedEvent(uniqueEventId)) // Duplicate detected
             {
                 Logger.Info($"Duplicate event skipped: EventHash {eventHash}", nameof(HandleDetectorEventAsync));
                 return;
@@ -350,16 +351,14 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
                 };
 
+                var misticEventType = (int)eventType;
                 if (eventType == FluxEventType.ServiceLevelX)
                 {
-                    // The return value is discarded, so this call has no effect on obj.
-                    GetServiceLevelConfig(fluxResponse.Level);
+                    // The level's config id, as IsEventTypeConfigured matched it.
+                    misticEventType = GetServiceLevelConfig(fluxResponse.Level);
                 }
 
-                // The lookup uses the raw ServiceLevelX value, not the level.
-                // IsEventTypeConfigured matches these events on the level instead, so the category
-                // found here can differ from the config entry that let the event through.
-                MapEventWithMistic(obj, (int)eventType);
+                MapEventWithMistic(obj, misticEventType);
 
                 if (eventType == FluxEventType.ServiceLevelX)
                 {
@@ -420,7 +419,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                         {
                             Coordinates = new List<List<double>>
                                 {
-                                    new List<double> { 40.712800, 74.006000 }
+                                    new List<double> { -74.006000, 40.712800 }
                                 }
                         }
                     };
@@ -461,6 +460,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             {
                 Logger.Error($"Error preparing event with detection unit id {fluxResponse.Header.DeviceId}: {ex.Message}",
                     nameof(PrepareEvent));
+                throw;
             }
         }
 

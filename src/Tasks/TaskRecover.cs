@@ -163,15 +163,15 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
                 var measures = BuildMeasurements(fluxResponse.DeviceId, fluxResponse.EndTimestamp, config.IntervalAggregateData, fluxResponse.DataHistory);
 
-                // The request is deleted before the measures are published, so if the send fails
-                // the data is not requested again.
-                lock (requestHistoryDataDbRepository)
-                    if (request != null)
-                        requestHistoryDataDbRepository.Delete(request);
-
                 // The collection is sent even when it is empty, for example when no zone maps to a
                 // lane.
                 messageBroker.Send(config.QueueRecoverMeasures, new MeasurementCollection(measures));
+
+                // The request is deleted only after the measures are published, so if the send
+                // fails the data is requested again.
+                lock (requestHistoryDataDbRepository)
+                    if (request != null)
+                        requestHistoryDataDbRepository.Delete(request);
 
             }
         }

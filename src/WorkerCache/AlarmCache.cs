@@ -111,8 +111,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         }
 
         /// <summary>
-        /// Any exception is logged and not rethrown. Because the window is emptied before sending,
-        /// alarms already taken out are not put back if a send fails.
+        /// Any exception is logged and not rethrown. The window is emptied only after every send
+        /// succeeded, so after a failed send the next flush sends its alarms again.
         /// </summary>
         public void Flush(string AlarmsOutcomingQueue)
         {
@@ -124,7 +124,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                     // alarm added during the flush goes into the next window instead of being
                     // lost.
                     List<Alarm> currentAlarms = GetAllCurrentAlarms().ToList();
-                    Clear();
 
                     if (currentAlarms.Any())
                     {
@@ -155,6 +154,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
 
                         Logger.Info($"{currentAlarms.Count} Alarms flushed.", nameof(Flush));
                     }
+
+                    Clear();
                 }
             }
             catch (Exception e)

@@ -17,19 +17,19 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Get detection units from cache
         /// </summary>
-        private Dictionary<string, Asset> DetectionUnits => detectionUnits ?? (detectionUnits = LoadDetectionUnits());
+        private Dictionary<string, Asset> DetectionUnits => detectionUnits ?? LoadDetectionUnits();
 
         /// <summary>
         /// Get traffic detectors from cache
         /// </summary>
-        private Dictionary<int, Asset[]> TrafficDetectors => trafficDetectors ?? (trafficDetectors = LoadTrafficDetectors());
+        private Dictionary<int, Asset[]> TrafficDetectors => trafficDetectors ?? LoadTrafficDetectors();
 
         /// <summary>
         /// Get incident detectors from cache
         /// </summary>
-        private Dictionary<string, Asset> VideoBasedIncidentDetectors => videoBasedIncidentDetectors ?? (videoBasedIncidentDetectors = LoadVideoBasedIncidentDetectors());
+        private Dictionary<string, Asset> VideoBasedIncidentDetectors => videoBasedIncidentDetectors ?? LoadVideoBasedIncidentDetectors();
 
-        private Dictionary<string, Asset> Cameras => cameras ?? (cameras = LoadCameras());
+        private Dictionary<string, Asset> Cameras => cameras ?? LoadCameras();
 
         /// <summary>
         /// Holds the assets as loaded and filtered to the configured system. Each collection loads
@@ -312,7 +312,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                     // Counts detectors across all units, not the number of units.
                     var count = dic.SelectMany(p => p.Value).Count();
                     Logger.Info($"Total {AssetType.TrafficDetector} loaded: {count}");
-                    trafficDetectors = dic;
+                    // With no units loaded yet the grouping is empty, and it is not cached.
+                    if (dic.Any())
+                        trafficDetectors = dic;
                     return dic;
                 }
                 catch (Exception ex)
@@ -419,37 +421,40 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
             // A null, empty or blank UID returns null without searching.
             if (!String.IsNullOrWhiteSpace(UID))
             {
-                // Reads the fields, not the lazy properties, so this method never starts a load.
-                // Assets that have not been loaded yet cannot be found, and cameras are never
-                // searched.
-                if (detectionUnits != null)
+                // Reads the lazy properties, so a collection not loaded yet is loaded first.
+                if (DetectionUnits != null)
                 {
-                    // Searches units first, then traffic detectors, then video detectors; the
-                    // first match wins. When nothing matches, FirstOrDefault gives a default pair
+                    // Searches units first, then traffic detectors, then video detectors, then
+                    // cameras; the first match wins. When nothing matches, FirstOrDefault gives a default pair
                     // whose Value is null.
-                    var unit = this.detectionUnits.Where(x => x.Value.Uid == UID).FirstOrDefault().Value;
+                    var unit = this.DetectionUnits.Where(x => x.Value.Uid == UID).FirstOrDefault().Value;
                     if (unit != null)
                     {
                         return unit;
                     }
                 }
-                if (trafficDetectors != null)
+                if (TrafficDetectors != null)
                 {
                     // The UID comparison here is case-sensitive, unlike the system checks
                     // elsewhere.
-                    var detector = this.trafficDetectors.SelectMany(x => x.Value).FirstOrDefault(asset => asset.Uid == UID);
+                    var detector = this.TrafficDetectors.SelectMany(x => x.Value).FirstOrDefault(asset => asset.Uid == UID);
                     if (detector != null)
                     {
                         return detector;
                     }
                 }
-                if (videoBasedIncidentDetectors != null)
+                if (VideoBasedIncidentDetectors != null)
                 {
-                    var videoIncident = this.videoBasedIncidentDetectors.Where(x => x.Value.Uid == UID).FirstOrDefault().Value;
+                    var videoIncident = this.VideoBasedIncidentDetectors.Where(x => x.Value.Uid == UID).FirstOrDefault().Value;
                     if (videoIncident != null)
                     {
                         return videoIncident;
                     }
+                }
+                var camera = this.Cameras.Values.FirstOrDefault(asset => asset.Uid == UID);
+                if (camera != null)
+                {
+                    return camera;
                 }
             }
             return null;

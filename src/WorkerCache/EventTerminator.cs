@@ -53,7 +53,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
             try
             {
                 int processedCount = 0;
-                while (terminationQueue.TryDequeue(out var eventRequest))
+                // Only the requests queued before this run: a retry queued during it waits for
+                // the next run.
+                int queuedCount = terminationQueue.Count;
+                while (processedCount < queuedCount && terminationQueue.TryDequeue(out var eventRequest))
                 {
                     await ProcessTermination(eventRequest);
                     processedCount++;
@@ -150,7 +153,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         private void ScheduleRetry(string eventUid, EventTerminateOrCloseRequest request)
         {
             // The count is 1 on the first failure, so up to 3 re-queues are allowed. The 4th
-            // failure removes the count, so a later request for that UID starts again from zero.
+            // failure removes the count and the pending entry, so a later request for that UID
+            // starts again from zero.
             var retryCount = retryCounts.AddOrUpdate(eventUid, 1, (key, count) => count + 1);
 
             if (retryCount <= MaxRetries)
@@ -165,6 +169,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
             {
                 Logger.Error($"Event {eventUid} exceeded max retries. Marked for manual intervention.");
                 retryCounts.TryRemove(eventUid, out _);
+                pendingTerminations.TryRemove(eventUid, out _);
             }
         }
 

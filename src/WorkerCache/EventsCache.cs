@@ -68,7 +68,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
 
         public System.Collections.Generic.IEnumerable<Event> GetAllCurrentServerCacheEvents()
         {
-            return serverEvents.ToList();
+            // Takes the reload's lock, so a reader never sees a window half refilled.
+            lock (locker)
+            {
+                return serverEvents.ToList();
+            }
         }
 
         public void SetEvent(Event eventToSet)
@@ -95,7 +99,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                 return;
             }
 
-            adapterEventsToInsert.Enqueue(eventToSet);
+            // Under the drain's lock, so a drain between its snapshot and Clear cannot wipe it.
+            lock (locker)
+            {
+                adapterEventsToInsert.Enqueue(eventToSet);
+            }
             Logger.Info("Event enqueued for processing: UID " + uid);
 
             // Processa eventi in background in modo asincrono
@@ -109,7 +117,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
 
         /// <summary>
         /// Drains the whole queue as one batch and sends it. Up to 3 attempts are made, 2000 ms
-        /// apart, so at most 4000 ms of waiting is added. Returns early when the queue is empty.
+        /// apart, so at most 4000 ms of waiting is added. A failed batch goes back in the queue for
+        /// the next attempt. Returns early when the queue is empty.
         /// </summary>
         private async Task ProcessEventsInBackgroundWithRetryAsync()
         {
@@ -119,9 +128,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
 
             while (attempt <= maxRetries)
             {
+                List<Event> eventsToProcess = null;
                 try
                 {
-                    List<Event> eventsToProcess;
                     // Snapshot and clear happen under one lock, so events enqueued concurrently
                     // are not lost between ToList and Clear.
                     lock (locker)
@@ -161,6 +170,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                 catch (Exception ex)
                 {
                     Logger.Error($"Exception occurred on attempt {attempt} while processing events: {ex.Message}", ex);
+                }
+
+                lock (locker)
+                {
+                    eventsToProcess?.ForEach(adapterEventsToInsert.Enqueue);
                 }
 
                 // There is no delay after the last attempt: 3 attempts need only 2 waits.
@@ -268,11 +282,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                     return;
                 }
 
-                // The request is also skipped whenever any termination is queued, for any event,
-                // not only this one.
-                if (eventTerminator.IsEventProcessed(closedEventId) || eventTerminator.HasPendingTerminations)
+                if (eventTerminator.IsEventProcessed(closedEventId))
                 {
-                    Logger.Warn($"Event {closedEventId} is already processed or pending termination. Skipping.");
+                    Logger.Warn($"Event {closedEventId} is already processed. Skipping.");
                     return;
                 }
 

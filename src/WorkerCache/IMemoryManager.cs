@@ -6,5 +6,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
     public interface IMemoryManager
     {
         void StartCleanup();
+
+        /// <summary>
+        /// Records an event id as processed; false if it already is.
+        /// </summary>
+        bool TryAddProcessedEvent(string eventUid);
     }
 }

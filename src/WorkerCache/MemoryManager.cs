@@ -25,6 +25,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
             memoryCleanupTimer.Change(TimeSpan.FromHours(1), TimeSpan.FromHours(1));
         }
 
+        public bool TryAddProcessedEvent(string eventUid)
+        {
+            return processedEventUids.TryAdd(eventUid, DateTime.UtcNow);
+        }
+
         private void CleanupExpiredEntries(object state)
         {
             var expiration = DateTime.UtcNow.AddHours(-6);

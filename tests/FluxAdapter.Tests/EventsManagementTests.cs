@@ -1,4 +1,5 @@
 using Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache;
+using Braroro.Elvovia.TC.Omnia.OmniaServerGateway.Events.DataModel;
 using static Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests.MediaEventsTests;
 using System.Threading.Tasks;
 using Xunit;
@@ -37,6 +38,23 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
             await TerminateRequested(run);
 
             Assert.Equal("T", StatusOf(WaitForEvent(run, "102300")));
+            Assert.Equal("A", StatusOf(WaitForEvent(run, "102301")));
+        }
+
+        [Fact]
+        public void AnEndedEventClosesItsServerEventWhileAnotherTerminationWaits()
+        {
+            using var run = TwoOpenEvents();
+            var terminator = run.Get<IEventTerminator>();
+            terminator.RequestTermination(new EventTerminateOrCloseRequest(string.Empty, "another-event"));
+
+            run.Send(FluxMessages.DetectorEvent(2, 300, 4, false));
+
+            AdapterRun.WaitFor(() =>
+            {
+                terminator.TerminatePendingEventsAsync().GetAwaiter().GetResult();
+                return StatusOf(WaitForEvent(run, "102300")) == "T";
+            }, "event 102300 terminated");
             Assert.Equal("A", StatusOf(WaitForEvent(run, "102301")));
         }
 

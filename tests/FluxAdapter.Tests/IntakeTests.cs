@@ -26,7 +26,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
             var split = TwoVehicles();
             var badType = FluxMessages.ZoneData(99, 1, 11, 9, (50, 50, 20));
 
-            run.Send(split[..7], split[7..100], split[100..]);
+            run.Send(split[..7], split[7..30], split[30..]);
             run.Send(TwoVehicles().Concat(TwoVehicles()).ToArray());
             run.Send(badType.Concat(TwoVehicles()).ToArray());
 

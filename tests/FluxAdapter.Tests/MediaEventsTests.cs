@@ -116,6 +116,19 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
         }
 
         [Fact]
+        public void AServiceLevelNoticeTakesTheCategoryOfItsLevelsEntry()
+        {
+            using var run = new AdapterRun(new[] { "TaskMedia" }, "--TaskMedia:VideoMergeTimeOut=0",
+                "--FluxEvent:EventTypeConfig:3:FluxType=103", "--FluxEvent:EventTypeConfig:3:Type=30",
+                "--FluxEvent:EventTypeConfig:3:SubType=3", "--FluxEvent:EventTypeConfig:3:Enabled=true").Start();
+
+            run.Send(FluxMessages.MediaReady(1, 400, 1, true, Image(ImageName)));
+
+            var e = WaitForEvent(run, "101400");
+            Assert.Equal(30, e.GetProperty("Category").GetProperty("Type").GetProperty("Id").GetInt32());
+        }
+
+        [Fact]
         public async Task AnActiveEventOlderThanItsTypesTimeOutIsTerminated()
         {
             using var run = Media(0);
@@ -141,13 +154,35 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
             var agent = new CountingAgent(success);
             var terminator = new EventTerminator(agent, new FluxEventConfig());
 
-            terminator.RequestTermination(new EventTerminateOrCloseRequest(string.Empty, "e-1"));
-            await terminator.TerminatePendingEventsAsync();
-            terminator.RequestTermination(new EventTerminateOrCloseRequest(string.Empty, "e-1"));
-            await terminator.TerminatePendingEventsAsync();
+            for (var request = 0; request < 2; request++)
+            {
+                terminator.RequestTermination(new EventTerminateOrCloseRequest(string.Empty, "e-1"));
+                await terminator.TerminatePendingEventsAsync();
+                Assert.Equal(success ? 1 : request * tries + 1, agent.Tries);   // a retry waits for the next run
+                for (var run = 0; run < 5; run++)
+                {
+                    await terminator.TerminatePendingEventsAsync();
+                }
+            }
 
             Assert.Equal(success ? 1 : 2 * tries, agent.Tries);
             Assert.Equal(success, terminator.IsEventProcessed("e-1"));
+        }
+
+        [Fact]
+        public async Task AFailedBatchIsSentAgainOnTheNextAttempt()
+        {
+            var agent = new CountingAgent(false);
+            var terminator = new EventTerminator(agent, new FluxEventConfig());
+            var cache = new EventsCache(new FluxEventConfig(), agent, terminator, new MemoryManager());
+            var e = new Event { Uuid = "e-2" };
+            e.Parameters.Add(new OmniaServer.DataLayer.V3.Events.Parameter("Uuid", "101500"));
+
+            cache.SetEvent(e);
+            await Task.Delay(3000);
+
+            Assert.Equal(2, agent.Sent.Count(u => u == "e-2"));
+            Assert.True(terminator.IsEventProcessed("e-2"));
         }
 
         private async Task ServeAsync()
@@ -182,7 +217,22 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
 
             public int Tries { get; private set; }
 
-            public EventSynchronizationResult[] AddOrUpdate(Event[] events) => throw new NotSupportedException();
+            public List<string> Sent { get; } = new List<string>();
+
+            /// <summary>
+            /// The first batch fails, later ones succeed.
+            /// </summary>
+            public EventSynchronizationResult[] AddOrUpdate(Event[] events)
+            {
+                var failed = Sent.Count == 0;
+                Sent.AddRange(events.Select(e => e.Uuid));
+                return events.Select(e =>
+                {
+                    var result = new EventSynchronizationResult { NewEvent = e };
+                    if (failed) result.Errors.Add("server unreachable");
+                    return result;
+                }).ToArray();
+            }
 
             public Task<Event[]> GetServerEvents() => Task.FromResult(Array.Empty<Event>());
 

@@ -31,7 +31,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Flux
             
             ZoneReference = message[21];
             
-            ZoneId = message[22] * 10 + message[23];
+            ZoneId = Utils.ComposeBytes(message[22], message[23]);
             
             Active = message[24] == 1;
             

@@ -156,10 +156,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Flux
         {
             try
             {
-                // The media name is read only when the message is longer than 281 bytes; otherwise
+                // The media name is read only when the message holds at least 281 bytes; otherwise
                 // MediaReference stays null. The range 26..281 excludes index 281, so it takes 255
                 // bytes, indexes 26 to 280.
-                if (message.Length > 281)
+                if (message.Length >= 281)
                     this.MediaReference = Utils.BytesToString(message[26..281]);
             }
             catch (ArgumentOutOfRangeException e)

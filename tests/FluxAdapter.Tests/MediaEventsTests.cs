@@ -170,7 +170,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
         }
 
         [Fact]
-        public async Task AFailedBatchIsSentAgainOnTheNextAttempt()
+        public void AFailedBatchIsSentAgainOnTheNextAttempt()
         {
             var agent = new CountingAgent(false);
             var terminator = new EventTerminator(agent, new FluxEventConfig());
@@ -179,10 +179,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tests
             e.Parameters.Add(new OmniaServer.DataLayer.V3.Events.Parameter("Uuid", "101500"));
 
             cache.SetEvent(e);
-            await Task.Delay(3000);
 
+            AdapterRun.WaitFor(() => terminator.IsEventProcessed("e-2"), "the failed batch sent again");
             Assert.Equal(2, agent.Sent.Count(u => u == "e-2"));
-            Assert.True(terminator.IsEventProcessed("e-2"));
         }
 
         private async Task ServeAsync()

@@ -425,8 +425,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                 if (DetectionUnits != null)
                 {
                     // Searches units first, then traffic detectors, then video detectors, then
-                    // cameras; the first match wins. When nothing matches, FirstOrDefault gives a default pair
-                    // whose Value is null.
+                    // cameras; the first match wins. When nothing matches, FirstOrDefault gives a
+                    // default pair whose Value is null.
                     var unit = this.DetectionUnits.Where(x => x.Value.Uid == UID).FirstOrDefault().Value;
                     if (unit != null)
                     {

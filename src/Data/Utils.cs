@@ -139,13 +139,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
             var seconds = (int)(clock.TimeOfDay.TotalSeconds % timedelta);
 
             // Remove millisecond. Flux does not support millisecond accuracy
-            var clock_wihout_milliseconds = new DateTime(clock.Ticks - clock.Ticks % TimeSpan.TicksPerSecond, clock.Kind);
+            var clockWithoutMilliseconds = new DateTime(clock.Ticks - clock.Ticks % TimeSpan.TicksPerSecond, clock.Kind);
 
             return Tuple.Create
             (
                 // The interval of data you need to request
-                clock_wihout_milliseconds.AddSeconds(-seconds).AddSeconds(-timedelta),
-                clock_wihout_milliseconds.AddSeconds(-seconds)
+                clockWithoutMilliseconds.AddSeconds(-seconds).AddSeconds(-timedelta),
+                clockWithoutMilliseconds.AddSeconds(-seconds)
             );
         }
 

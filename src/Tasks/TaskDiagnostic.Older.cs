@@ -34,10 +34,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 							ITaskDiagnosticConfig configuration,
 							IStatusMap statusMap,
 							IAssetDbRepository assetDbRepository,
-							IAlarmDbRepository alarmRespository
+							IAlarmDbRepository alarmRepository
 		) : base(configuration, tcpClient, messageBroker, statusMap, assetDbRepository)
 		{
-			this.alarmRepository = alarmRespository ?? throw new System.ArgumentNullException(nameof(alarmRepository));
+			this.alarmRepository = alarmRepository ?? throw new System.ArgumentNullException(nameof(alarmRepository));
 
 		}
 
@@ -145,21 +145,21 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 							int associatedUnitId = detector.Id;
 							var units = statusMap.Asset.GetAll(new SystemKey(AssetType.SubsystemUnit, config.FluxSystemUID));
 							List<Asset> childUnits = new List<Asset>();
-							foreach (Asset asst in units)
+							foreach (Asset unit in units)
 							{
 								// Get the List of Children Assets Under Subsystem
-								if ((int?)asst.Parameters.Where(p => p.Key == "DetectionUnitId").FirstOrDefault()?.Value == associatedUnitId)
+								if ((int?)unit.Parameters.Where(p => p.Key == "DetectionUnitId").FirstOrDefault()?.Value == associatedUnitId)
 									{
-										childUnits.Add(asst);
+										childUnits.Add(unit);
 									}
 								}
 
 							foreach (Asset associatedAssets in childUnits)
 							{
-								var diagnosicChildStatus = BuildDiagnosticStatus(associatedAssets, status);
-								if (AddOrUpdateDiagnostic(diagnosicChildStatus))
+								var diagnosticChildStatus = BuildDiagnosticStatus(associatedAssets, status);
+								if (AddOrUpdateDiagnostic(diagnosticChildStatus))
 								{
-									diagnosticStatuses[associatedAssets.Uid] = diagnosicChildStatus;
+									diagnosticStatuses[associatedAssets.Uid] = diagnosticChildStatus;
 								}
 							}
 						}
@@ -248,10 +248,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 									// through the detection unit's external id.
 									zone = statusMap.Asset.Get(new AssetExternalKey(detection.ExternalId, config.FluxSystemUID, assetType));
 
-									var diagnosicChildStatus = BuildDiagnosticStatus(zone, "Up");
-									if (AddOrUpdateDiagnostic(diagnosicChildStatus))
+									var diagnosticChildStatus = BuildDiagnosticStatus(zone, "Up");
+									if (AddOrUpdateDiagnostic(diagnosticChildStatus))
 									{
-										diagnosticStatuses[zone.Uid] = diagnosicChildStatus;
+										diagnosticStatuses[zone.Uid] = diagnosticChildStatus;
 									}
 								}
 							}
@@ -279,10 +279,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
 							Logger.Info($"Flux says {fluxResponse.ResponseType} from TrafficDetector {zone.ExternalId} DetectionUnit {(detection?.ExternalId ?? "None")}");
 
-							var diagnosticZoneStatus_II = BuildDiagnosticStatus(zone, "Up");
-							if (AddOrUpdateDiagnostic(diagnosticZoneStatus_II))
+							var diagnosticZoneStatus = BuildDiagnosticStatus(zone, "Up");
+							if (AddOrUpdateDiagnostic(diagnosticZoneStatus))
 							{
-								diagnosticStatuses[zone.Uid] = diagnosticZoneStatus_II;
+								diagnosticStatuses[zone.Uid] = diagnosticZoneStatus;
 							}
 
 							if (detection != null)
@@ -294,10 +294,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 										zone = statusMap.Asset.Get(new AssetExternalKey(detection.ExternalId,
 											config.FluxSystemUID, assetType));
 
-										var diagnostic_status_III = BuildDiagnosticStatus(zone, "Up");
-										if (AddOrUpdateDiagnostic(diagnostic_status_III))
+										var diagnosticChildStatus = BuildDiagnosticStatus(zone, "Up");
+										if (AddOrUpdateDiagnostic(diagnosticChildStatus))
 										{
-											diagnosticStatuses[zone.Uid] = diagnostic_status_III;
+											diagnosticStatuses[zone.Uid] = diagnosticChildStatus;
 										}
 									}
 								}

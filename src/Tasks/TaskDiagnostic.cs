@@ -230,13 +230,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 // A detector is kept only if it has a "DetectionUnitId" parameter whose value,
                 // cast to int, equals the unit's Id. A parameter value that is not a boxed int
                 // throws here, and that throw is caught by the caller's guard.
-                var child = allDetectors.Where(d =>
+                var unitDetectors = allDetectors.Where(d =>
                 {
                     var param = d.Parameters.FirstOrDefault(p => p.Key == "DetectionUnitId");
                     return param != null && (int)param.Value == parent.Id;
                 }).ToList();
 
-                foreach (var detector in child)
+                foreach (var detector in unitDetectors)
                 {
                     var detectorStatus = BuildDiagnosticStatus(detector, activityStatus, collectedStatuses);
                     _assetDiagnostics[detectorStatus.AssociatedAsset] = detectorStatus;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using OmniaServer.DataLayer.V3.Events;
-using perant = OmniaServer.DataLayer.V4.Events;
+using EventsV4 = OmniaServer.DataLayer.V4.Events;
 using OmniaServer.DataLayer.V5.Events;
 using Parameter = OmniaServer.DataLayer.V3.Events.Parameter;
 using Event = OmniaServer.DataLayer.V5.Events.Event;
@@ -91,7 +91,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// </summary>
         protected override Task ExecuteAsync(CancellationToken cancellationToken)
         {
-            { if (!config.Enabled) { return Task.CompletedTask; } }
+            if (!config.Enabled) { return Task.CompletedTask; }
             // to START timer
             StartTimer(config.Timer);
             // will execute source code with alert source so that we can handle all actions later 
@@ -164,21 +164,21 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             // HHmmss + . + 3 digits + _ + 4 digits + .jpg, for example
             // "PWI_12_20240205T120911.800_3017.jpg". The match is not anchored, so it can start
             // anywhere after the first "PWI".
-            string pattern2 = @"PWI_(\d{2})_(\d{4})(\d{2})(\d{2})T(\d{2})(\d{2})(\d{2})\.(\d{3})_(\d{4})\.jpg";
+            string twoDigitCodePattern = @"PWI_(\d{2})_(\d{4})(\d{2})(\d{2})T(\d{2})(\d{2})(\d{2})\.(\d{3})_(\d{4})\.jpg";
             // This pattern is tried only when the first one fails. It takes a 3-digit code after
             // "WI_", for example "PWI_123_20240205T120911.800_3017.jpg". The leading P is
             // optional, so a later "WI_..." name in the text can also match.
-            string pattern3 = @"(P)?WI_(\d{3})_(\d{4})(\d{2})(\d{2})T(\d{2})(\d{2})(\d{2})\.(\d{3})_(\d{4})\.jpg";
-            Match match = Regex.Match(substringAfterPWI, pattern2);
+            string threeDigitCodePattern = @"(P)?WI_(\d{3})_(\d{4})(\d{2})(\d{2})T(\d{2})(\d{2})(\d{2})\.(\d{3})_(\d{4})\.jpg";
+            Match match = Regex.Match(substringAfterPWI, twoDigitCodePattern);
             if (!match.Success)
             {
-                match = Regex.Match(substringAfterPWI, pattern3);
+                match = Regex.Match(substringAfterPWI, threeDigitCodePattern);
             }
             if (match.Success)
             {
                 // Group 0 is the whole matched file name. It is used both as the image id in the
                 // media request and as the note and details text of the event.
-                string input = match.Groups[0].Value;
+                string imageName = match.Groups[0].Value;
                 string detectionunitexternalId = fluxResponse.DeviceId.ToString();
                 // The raw numeric event type is cast to FluxEventType. Values with no named member
                 // fall into the default branch of the switch and are handled as diagnostic alarms.
@@ -269,7 +269,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                         case FluxEventType.UnderSpeed:
                         case FluxEventType.NightmodeEvent:
                             #region
-                            PrepareEvent(eventObj, fluxResponse, detectionunit, input, eventType);
+                            PrepareEvent(eventObj, fluxResponse, detectionunit, imageName, eventType);
 
                             lock (locker) { eventsCache.SetEvent(eventObj); }
                             #endregion
@@ -309,7 +309,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             }
         }
 
-        private void PrepareEvent(Event obj, FluxResponse fluxResponse, Asset detectionunit, string? isPreview, FluxEventType eventType)
+        private void PrepareEvent(Event omniaEvent, FluxResponse fluxResponse, Asset detectionunit, string? imageName, FluxEventType eventType)
         {
             // Any exception while building the event is logged and rethrown, so the caller does
             // not cache a half-built event.
@@ -319,34 +319,34 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 // Get the media from the flux server and the value of eventImageId from media reference
                 // Pass this value in function and get it
 
-                RetrieveMediaContentAsync(obj,isPreview).GetAwaiter().GetResult();
+                RetrieveMediaContentAsync(omniaEvent,imageName).GetAwaiter().GetResult();
 
-                MapEventWithMistic(obj, (int)eventType);
+                MapEventWithMistic(omniaEvent, (int)eventType);
                 switch (eventType)
                 {
                     case FluxEventType.ServiceLevelX:
-                        GetServiceLevel(obj, fluxResponse.Level);
+                        GetServiceLevel(omniaEvent, fluxResponse.Level);
                         break;
                 }
                 // The matched image file name is kept as a note on the event.
-                obj.Notes.Add(isPreview.ToString());
+                omniaEvent.Notes.Add(imageName);
                 // PrepareEvent
-                obj.CreatorUserName = adapterConfig.CreatorUser;
-                obj.ValidatorUserName = adapterConfig.ValidatorUser;
+                omniaEvent.CreatorUserName = adapterConfig.CreatorUser;
+                omniaEvent.ValidatorUserName = adapterConfig.ValidatorUser;
                 // The zone id and zone reference go into the text only when they are present and
                 // greater than zero. Otherwise only padding spaces are added.
-                obj.Description = ($" ⚠️ EventId: {fluxResponse.EventId}" +
+                omniaEvent.Description = ($" ⚠️ EventId: {fluxResponse.EventId}" +
                     $"   🛠️ DetectionUnit id:{detectionunit.Id}" +
                     $"  🛠️ Device name:{detectionunit.Description}" +
                     $"  ✔️ Is Active ={fluxResponse.Active}" +
-                    $"  With event details :{isPreview}" +
+                    $"  With event details :{imageName}" +
                     $"  {(fluxResponse.ZoneId != null && fluxResponse.ZoneId > 0 ? $"ZoneId: {fluxResponse.ZoneId}" : "  ")}" +
                     $"{(fluxResponse.ZoneReference != null && fluxResponse.ZoneReference > 0 ? $"ZoneRef: {fluxResponse.ZoneReference}" : "   ")}");
-                obj.IncidentAttributes = new perant.Situation();
+                omniaEvent.IncidentAttributes = new EventsV4.Situation();
                 // The status id comes from GetEventStatus, so an open detection maps to "A" and a
                 // closed one to "T".
-                obj.Status = new perant.Status { Id = GetEventStatus(fluxResponse.Active) };
-                obj.StartTime = new StartTime { Value = fluxResponse.Timestamp };
+                omniaEvent.Status = new EventsV4.Status { Id = GetEventStatus(fluxResponse.Active) };
+                omniaEvent.StartTime = new StartTime { Value = fluxResponse.Timestamp };
                 // version 5 oftborn link closed events
 
                 if (fluxResponse.Active != null)
@@ -355,11 +355,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                     {
                         // The end time is set only for a detection reported as inactive. An active
                         // event keeps no EndTime.
-                        obj.EndTime = new EndTime { Value = fluxResponse.EndTimestamp };
+                        omniaEvent.EndTime = new EndTime { Value = fluxResponse.EndTimestamp };
                     };
                 };
 
-                obj.UpdateTime = new UpdateTime { Value = Clock.Now.ToUniversalTime() };
+                omniaEvent.UpdateTime = new UpdateTime { Value = Clock.Now.ToUniversalTime() };
                 // add origin parameter to event
                 List<Parameter> eventParameters = new List<Parameter>
                     {
@@ -367,8 +367,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                         new Parameter("Uuid", fluxResponse.EventId.ToString()),
                     };
                 
-                obj.Parameters = eventParameters;
-                obj.Source = new Source
+                omniaEvent.Parameters = eventParameters;
+                omniaEvent.Source = new Source
                 {
                     Processor = adapterConfig.Source,
                     Delegate = adapterConfig.Delegate,
@@ -400,17 +400,17 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             }
             return "C";
         }
-        private void MapEventWithMistic(Event obj, int EventType)
+        private void MapEventWithMistic(Event omniaEvent, int eventType)
         {
 
            
             // The flux event type is looked up by its numeric value in EventTypeConfig. Severity,
             // Type and SubType all come from the first entry with that FluxType.
-            obj.Classification = new Classification { Id = adapterConfig.EventTypeConfig.Where(x => x.FluxType == EventType).FirstOrDefault().Severity.ToString() };
-            obj.Category = new Category
+            omniaEvent.Classification = new Classification { Id = adapterConfig.EventTypeConfig.Where(x => x.FluxType == eventType).FirstOrDefault().Severity.ToString() };
+            omniaEvent.Category = new Category
             {
-                Type = new Type { Id = adapterConfig.EventTypeConfig.Where(x => x.FluxType == EventType).FirstOrDefault().Type },
-                Subtype = new Subtype { Id = adapterConfig.EventTypeConfig.Where(x => x.FluxType == EventType).FirstOrDefault().SubType }
+                Type = new Type { Id = adapterConfig.EventTypeConfig.Where(x => x.FluxType == eventType).FirstOrDefault().Type },
+                Subtype = new Subtype { Id = adapterConfig.EventTypeConfig.Where(x => x.FluxType == eventType).FirstOrDefault().SubType }
             };
         }
 
@@ -418,17 +418,17 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// The same event is returned in both cases. A missing level only logs an error and adds no
         /// note.
         /// </summary>
-        protected Event? GetServiceLevel(Event obj, int? levelId)
+        protected Event? GetServiceLevel(Event omniaEvent, int? levelId)
         {
             if (levelId is null)
             {
                 Logger.Error("Required service level not founded");
-                return obj;
+                return omniaEvent;
             }
             else {
 
-                obj.Notes.Add("Flux event service level " + levelId.Value.ToString());
-                return obj;
+                omniaEvent.Notes.Add("Flux event service level " + levelId.Value.ToString());
+                return omniaEvent;
             }
            
         }
@@ -436,17 +436,17 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// The alarm passed in is filled in place and also returned. The caller uses the filled
         /// object and ignores the return value.
         /// </summary>
-        private Alarm PrepareAlarm(Alarm? alarm, FluxResponse fluxResponse, long EventId, Asset? DetectionUnit)
+        private Alarm PrepareAlarm(Alarm? alarm, FluxResponse fluxResponse, long eventId, Asset? detectionUnit)
         {
             // Set event status
-            alarm.AssociatedAsset = DetectionUnit.Uid;
+            alarm.AssociatedAsset = detectionUnit.Uid;
             // Set event GUID Universal Unique Identifier
             alarm.Uid = Guid.NewGuid().ToString();
 
-            alarm.ExternalId = EventId.ToString();
+            alarm.ExternalId = eventId.ToString();
             // Set description
             alarm.Description =
-                   $"EventId: {EventId}" +
+                   $"EventId: {eventId}" +
                    $"{(fluxResponse.Level != null && fluxResponse.Level > 0 ? $", Level:{fluxResponse.Level}" : "")}" +
                    $"{(fluxResponse.ZoneId != null && fluxResponse.ZoneId > 0 ? $", ZoneId:{fluxResponse.ZoneId}" : "")}" +
                    $"{(fluxResponse.ZoneReference != null && fluxResponse.ZoneReference > 0 ? $", ZoneRef: {fluxResponse.ZoneReference}" : "")}";
@@ -477,23 +477,23 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             {
                 if (device != null && !string.IsNullOrWhiteSpace(device.Uid))
                 {
-                    var opennedAlarms = alarmManagerClient.GetAlarmsToCloseCurrentOpenedAlarms(device.Uid, null, false)
+                    var openedAlarms = alarmManagerClient.GetAlarmsToCloseCurrentOpenedAlarms(device.Uid, null, false)
                         .Where(x =>
                            x.Code == DIAGNOSTIC_ALARM_CODE && x.Parameters.Any(p => p.Value.ToString() != alarmEventType)
                         );
 
 
-                    foreach (var alarm in opennedAlarms)
+                    foreach (var alarm in openedAlarms)
                     {
                         // The end time is set on the fetched alarm objects, and those same alarms
                         // are then written back through the alarm cache.
-                        alarm.EndTime = @Clock.Now;
+                        alarm.EndTime = Clock.Now;
                     }
 
-                    if (opennedAlarms.Any())
+                    if (openedAlarms.Any())
                     {
-                        alarmCache.SetAlarms(opennedAlarms);
-                        Logger.Debug($"{opennedAlarms.Count()} Diagnostic Alarms closed for device Id={device.Id}");
+                        alarmCache.SetAlarms(openedAlarms);
+                        Logger.Debug($"{openedAlarms.Count()} Diagnostic Alarms closed for device Id={device.Id}");
                     }
                 }
             }
@@ -508,16 +508,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// the file name. On failure or an exception nothing is attached and the error is only
         /// logged.
         /// </summary>
-        public async Task RetrieveMediaContentAsync(Event obj, string mediaReference)
+        public async Task RetrieveMediaContentAsync(Event omniaEvent, string mediaReference)
         {
             try
             {
-                // Extract the desired part from the media reference
-                string inputString = mediaReference;
-
-                Attachment attachment = new OmniaServer.DataLayer.V3.Events.Attachment();
+                Attachment attachment = new Attachment();
                 // Build the API URL
-                string apiUrl = "/tms-flux/media/eventImage.jsp?eventImageId=" + inputString;
+                string apiUrl = "/tms-flux/media/eventImage.jsp?eventImageId=" + mediaReference;
 
                 // Create an HttpClient instance
                 using (HttpClient client = new HttpClient())
@@ -534,8 +531,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                         // Extract and print the media content
                         string mediaContent = Convert.ToBase64String(await response.Content.ReadAsByteArrayAsync());
                         attachment.Content = mediaContent;
-                        attachment.Name = inputString;
-                        obj.Attachments.Add(attachment);
+                        attachment.Name = mediaReference;
+                        omniaEvent.Attachments.Add(attachment);
                         Logger.Info("Content retrieved and saved successfully.");
                     }
                     else

@@ -158,100 +158,99 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         private void ProcessMatchedEvent(EventImage eventImage)
         {
 
-            // Despite the name, this call is synchronous and runs the whole pipeline, including
-            // the blocking media fetch, on the caller's thread.
-            HandleDetectorEventAsync(eventImage);
+            // Runs the whole pipeline, including the blocking media fetch, on the caller's thread.
+            HandleDetectorEvent(eventImage);
         }
 
         /// <summary>
         ///     Handles the detector event received from TCP video and events service and processes it accordingly.
         /// </summary>
-        /// <param name="fluxResponse">The EventImage object representing the received event details from TCP service</param>
-        private void HandleDetectorEventAsync(EventImage fluxResponse)
+        /// <param name="eventImage">The EventImage object representing the received event details from TCP service</param>
+        private void HandleDetectorEvent(EventImage eventImage)
         {
-            if (fluxResponse == null)
+            if (eventImage == null)
             {
-                Logger.Error("fluxResponse is null.", nameof(HandleDetectorEventAsync));
+                Logger.Error("eventImage is null.", nameof(HandleDetectorEvent));
                 return;
             }
 
-            if (!fluxResponse.EventId.HasValue)
+            if (!eventImage.EventId.HasValue)
             {
-                Logger.Info($"No valid 'EventId' found: {fluxResponse.ImageReference}", nameof(HandleDetectorEventAsync));
+                Logger.Info($"No valid 'EventId' found: {eventImage.ImageReference}", nameof(HandleDetectorEvent));
                 return;
             }
 
-            if (!fluxResponse.Active)
+            if (!eventImage.Active)
             {
-                Logger.Info($"Inactive event. Skipping Event ID: {fluxResponse.EventId}", nameof(HandleDetectorEventAsync));
+                Logger.Info($"Inactive event. Skipping Event ID: {eventImage.EventId}", nameof(HandleDetectorEvent));
                 return;
             }
 
-            if (!IsEventTypeConfigured(fluxResponse.EventType, GetServiceLevelConfig(fluxResponse.Level)))
+            if (!IsEventTypeConfigured(eventImage.EventType, GetServiceLevelConfig(eventImage.Level)))
             {
-                Logger.Info($"Event with type {fluxResponse.EventType} is not configured.", nameof(HandleDetectorEventAsync));
+                Logger.Info($"Event with type {eventImage.EventType} is not configured.", nameof(HandleDetectorEvent));
                 return;
             }
 
             // The prefix is searched anywhere in the reference, and everything before it is
             // dropped. "dir/PWI_x.jpg" leaves "PWI_x.jpg" to be matched against imagePattern and
             // passed on as the media id.
-            var relevantIndex = fluxResponse.ImageReference.IndexOf("PWI");
+            var relevantIndex = eventImage.ImageReference.IndexOf("PWI");
 
             // If "PWI" is not found or EventId is invalid, skip processing
-            if (relevantIndex < 0 || !fluxResponse.EventId.HasValue)
+            if (relevantIndex < 0 || !eventImage.EventId.HasValue)
             {
-                Logger.Debug($"Invalid Media Reference or EventId: {fluxResponse.ImageReference}, EventId: {fluxResponse.EventId}", nameof(HandleDetectorEventAsync));
+                Logger.Debug($"Invalid Media Reference or EventId: {eventImage.ImageReference}, EventId: {eventImage.EventId}", nameof(HandleDetectorEvent));
                 return;
             }
 
-            var relevantPart = fluxResponse.ImageReference.Substring(relevantIndex);
-            Logger.Debug($"Extracted relevant part from ImageReference: {relevantPart}", nameof(HandleDetectorEventAsync));
+            var relevantPart = eventImage.ImageReference.Substring(relevantIndex);
+            Logger.Debug($"Extracted relevant part from ImageReference: {relevantPart}", nameof(HandleDetectorEvent));
 
             // Only references ending in ".jpg" continue. Anything else, including video
             // references, ends processing here, even though the log mentions trying a video
             // pattern.
             if (!imagePattern.Match(relevantPart).Success)
             {
-                Logger.Debug($"Image pattern did not match. Trying video pattern. event id : {fluxResponse.EventId} -- ImageReference : {fluxResponse.ImageReference}", nameof(HandleDetectorEventAsync));
+                Logger.Debug($"Image pattern did not match. Trying video pattern. event id : {eventImage.EventId} -- ImageReference : {eventImage.ImageReference}", nameof(HandleDetectorEvent));
 
                 return;
             }
 
             // Fetch detection unit using cached logic with fallback
 
-            if (fluxResponse.Header.DeviceId <= 0)
+            if (eventImage.Header.DeviceId <= 0)
             {
-                Logger.Debug($"DeviceId not found: {relevantPart}", nameof(HandleDetectorEventAsync));
+                Logger.Debug($"DeviceId not found: {relevantPart}", nameof(HandleDetectorEvent));
                 return;
             }
 
-            var detectionUnitId = fluxResponse.Header.DeviceId.ToString();
+            var detectionUnitId = eventImage.Header.DeviceId.ToString();
 
-            Logger.Debug($"Retrieving detection unit for ExternalId: {detectionUnitId}", nameof(HandleDetectorEventAsync));
+            Logger.Debug($"Retrieving detection unit for ExternalId: {detectionUnitId}", nameof(HandleDetectorEvent));
 
             var detectionUnit = GetDetectionUnit(detectionUnitId);
 
             if (detectionUnit == null)
             {
-                Logger.Info($"Unknown Detection Unit for ExternalId: {detectionUnitId}", nameof(HandleDetectorEventAsync));
+                Logger.Info($"Unknown Detection Unit for ExternalId: {detectionUnitId}", nameof(HandleDetectorEvent));
                 return;
             }
 
             // Event Processing
-            var uniqueEventId = $"{detectionUnit.Id}{fluxResponse.EventId}";
+            var uniqueEventId = $"{detectionUnit.Id}{eventImage.EventId}";
             var eventHash = GenerateEventHash(uniqueEventId);
-            Logger.Debug($"Generated event hash: {eventHash} for EventId: {uniqueEventId}", nameof(HandleDetectorEventAsync));
+            Logger.Debug($"Generated event hash: {eventHash} for EventId: {uniqueEventId}", nameof(HandleDetectorEvent));
 
             // Check for duplicate events
             if (!memoryManager.TryAddProcessedEvent(uniqueEventId)) // Duplicate detected
             {
-                Logger.Info($"Duplicate event skipped: EventHash {eventHash}", nameof(HandleDetectorEventAsync));
+                Logger.Info($"Duplicate event skipped: EventHash {eventHash}", nameof(HandleDetectorEvent));
                 return;
             }
 
             // Process new event
-            ProcessEvent(fluxResponse, detectionUnit, uniqueEventId, relevantPart);
+            ProcessEvent(eventImage, detectionUnit, uniqueEventId, relevantPart);
         }
 
         /// <summary>
@@ -274,24 +273,24 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// <summary>
         ///     Processes an event by preparing it with relevant details and saving it to the event cache.
         /// </summary>
-        /// <param name="fluxResponse">EventImage object received from TCP Event and Video service</param>
+        /// <param name="eventImage">EventImage object received from TCP Event and Video service</param>
         /// <param name="detectionUnit">DetectionUnit entity</param>
         /// <param name="uniqueEventId">EventUuid generated from FluxResponse</param>
         /// <param name="mediaReference">MediaReference to access media content from TCP event and video service</param>
-        private void ProcessEvent(EventImage fluxResponse, AssetDto detectionUnit, string uniqueEventId, string mediaReference)
+        private void ProcessEvent(EventImage eventImage, AssetDto detectionUnit, string uniqueEventId, string mediaReference)
         {
-            // A whitespace id cannot actually reach this method from HandleDetectorEventAsync,
+            // A whitespace id cannot actually reach this method from HandleDetectorEvent,
             // because uniqueEventId always contains the unit id and the EventId.
             try
             {
-                var obj = new Event();
+                var omniaEvent = new Event();
 
                 if (!string.IsNullOrWhiteSpace(uniqueEventId))
                 {
-                    PrepareEvent(obj, fluxResponse, detectionUnit, uniqueEventId, mediaReference, fluxResponse.EventType, true);
-                    eventsCache.SetEvent(obj);
+                    PrepareEvent(omniaEvent, eventImage, detectionUnit, uniqueEventId, mediaReference, eventImage.EventType, true);
+                    eventsCache.SetEvent(omniaEvent);
                     Logger.Info(
-                        $"✔️ Event with EventId {obj.Parameters?.FirstOrDefault(p => p.Key == "Uuid")?.Value} saved on events cache",
+                        $"✔️ Event with EventId {omniaEvent.Parameters?.FirstOrDefault(p => p.Key == "Uuid")?.Value} saved on events cache",
                         nameof(ProcessEvent));
                 }
                 else
@@ -319,31 +318,31 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// <summary>
         ///     Prepares an event object with detailed information based on the provided parameters.
         /// </summary>
-        /// <param name="obj">OMNIA Event object</param>
-        /// <param name="fluxResponse">EventImage object received from tcp event and video impl (flux)</param>
+        /// <param name="omniaEvent">OMNIA Event object</param>
+        /// <param name="eventImage">EventImage object received from tcp event and video impl (flux)</param>
         /// <param name="detectionUnit">DetectionUnit entity</param>
         /// <param name="uniqueEventId">EventUuid generated from FluxResponse</param>
         /// <param name="mediaReference">MediaReference to access media content from TCP event and video impl service</param>
         /// <param name="eventType"></param>
         /// <param name="isImage"></param>
-        private void PrepareEvent(Event obj, EventImage fluxResponse, AssetDto detectionUnit, string uniqueEventId,
+        private void PrepareEvent(Event omniaEvent, EventImage eventImage, AssetDto detectionUnit, string uniqueEventId,
             string mediaReference, FluxEventType eventType, bool isImage)
         {
             try
             {
                 // Build description string efficiently
-                var eventIdPart = $"EventId:{fluxResponse.EventId}";
+                var eventIdPart = $"EventId:{eventImage.EventId}";
                 var detUnitPart = $"DetectionUnitId:{detectionUnit.Id}|DetectionUnitName:{detectionUnit.Description}";
                 // Zero or negative zone values are left out of the description completely.
-                var zoneIdPart = fluxResponse.ZoneId > 0 ? $"|ZoneId:{fluxResponse.ZoneId}" : "";
-                var zoneRefPart = fluxResponse.ZoneReference > 0 ? $"|ZoneRef:{fluxResponse.ZoneReference}" : "";
+                var zoneIdPart = eventImage.ZoneId > 0 ? $"|ZoneId:{eventImage.ZoneId}" : "";
+                var zoneRefPart = eventImage.ZoneReference > 0 ? $"|ZoneRef:{eventImage.ZoneReference}" : "";
 
                 // TrimEnd only trims zoneRefPart, which never ends in '|'. With ZoneId 5 and
                 // ZoneRef 0 the result is "Flux -
                 // EventId:7|DetectionUnitId:..|DetectionUnitName:..|ZoneId:5".
                 var desc = $"Flux - {eventIdPart}|{detUnitPart}{zoneIdPart}{zoneRefPart.TrimEnd('|')}";
 
-                obj.Parameters = new List<EventParameter>
+                omniaEvent.Parameters = new List<EventParameter>
                 {
                     new EventParameter("Origin", "Alert"),
                     new EventParameter("Uuid", uniqueEventId)
@@ -354,37 +353,36 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 if (eventType == FluxEventType.ServiceLevelX)
                 {
                     // The level's config id, as IsEventTypeConfigured matched it.
-                    misticEventType = GetServiceLevelConfig(fluxResponse.Level);
+                    misticEventType = GetServiceLevelConfig(eventImage.Level);
                 }
 
-                MapEventWithMistic(obj, misticEventType);
+                MapEventWithMistic(omniaEvent, misticEventType);
 
                 if (eventType == FluxEventType.ServiceLevelX)
                 {
                     // Service level must be obtained where available
-                    GetServiceLevel(obj, fluxResponse.Level);
+                    GetServiceLevel(omniaEvent, eventImage.Level);
                 }
 
                 // Set user information with fallback to admin
-                obj.CreatorUserName = !string.IsNullOrWhiteSpace(adapterConfig.CreatorUser) ? adapterConfig.CreatorUser : "admin";
-                obj.ValidatorUserName = !string.IsNullOrWhiteSpace(adapterConfig.ValidatorUser) ? adapterConfig.ValidatorUser : "admin";
+                omniaEvent.CreatorUserName = !string.IsNullOrWhiteSpace(adapterConfig.CreatorUser) ? adapterConfig.CreatorUser : "admin";
+                omniaEvent.ValidatorUserName = !string.IsNullOrWhiteSpace(adapterConfig.ValidatorUser) ? adapterConfig.ValidatorUser : "admin";
 
                 // Initialize and populate event properties
-                obj.Description = desc; // Details to be set in the Description property of the Event
-                obj.IsReadOnly = false;
-                // This yields the one-character mask "1".
-                obj.IncidentAttributes = new OmniaServer.DataLayer.V4.Events.Situation { LanesBitmask = new string('1', 1) };
+                omniaEvent.Description = desc; // Details to be set in the Description property of the Event
+                omniaEvent.IsReadOnly = false;
+                omniaEvent.IncidentAttributes = new OmniaServer.DataLayer.V4.Events.Situation { LanesBitmask = "1" };
                 // Events reaching here have already passed the Active check, so this always gives
                 // "A".
-                obj.Status = new EventStatus { Id = GetEventStatus(fluxResponse.Active) }; // Set OMNIA status based on EventState.
+                omniaEvent.Status = new EventStatus { Id = GetEventStatus(eventImage.Active) }; // Set OMNIA status based on EventState.
 
-                obj.StartTime = new EventStartTime { Value = fluxResponse.Header.Timestamp };
+                omniaEvent.StartTime = new EventStartTime { Value = eventImage.Header.Timestamp };
 
-                obj.UpdateTime = new EventUpdateTime { Value = Clock.Now.ToUniversalTime() };
+                omniaEvent.UpdateTime = new EventUpdateTime { Value = Clock.Now.ToUniversalTime() };
 
-                obj.Details.Add(desc); // Add all details to the Details collection of the Event
+                omniaEvent.Details.Add(desc); // Add all details to the Details collection of the Event
 
-                obj.Source = new EventSource
+                omniaEvent.Source = new EventSource
                 {
                     Processor = !string.IsNullOrWhiteSpace(adapterConfig.Source) ? adapterConfig.Source : "Flux",
                     Delegate = !string.IsNullOrWhiteSpace(adapterConfig.Delegate) ? adapterConfig.Delegate : "Unassigned"
@@ -396,7 +394,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                     // single-coordinate line string, in longitude, latitude order.
                     var point = detectionUnit.Geometry.GetPoint();
 
-                    obj.Location = new EventLocation
+                    omniaEvent.Location = new EventLocation
                     {
                         Type = "Geometry",
                         Geometry = new GeoLineString
@@ -411,7 +409,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 else
                 {
                     // Default location if geometry is null
-                    obj.Location = new EventLocation
+                    omniaEvent.Location = new EventLocation
                     {
                         Type = "Geometry",
                         Geometry = new GeoLineString
@@ -428,12 +426,12 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 // Retrieve media content and add to attachments if available
                 var attachments = RetrieveMediaContentAsync(mediaReference).Result;
 
-                if (!string.IsNullOrEmpty(fluxResponse.VideoReference))
+                if (!string.IsNullOrEmpty(eventImage.VideoReference))
                 {
                     // Handle possible null from RetrieveMediaContentAsync
                     var eventAttachment = new EventAttachment()
                     {
-                        Name = $"{restConfig.BaseAddress}:8080/tms-flux/{fluxResponse.VideoReference}",
+                        Name = $"{restConfig.BaseAddress}:8080/tms-flux/{eventImage.VideoReference}",
                         Content = string.Empty
                     };
 
@@ -452,12 +450,12 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                 {
                     // This assumes the Attachments collection is created by Event itself, since it
                     // is never assigned here. The same assumption applies to Details and Notes.
-                    obj.Attachments.AddRange(attachments);
+                    omniaEvent.Attachments.AddRange(attachments);
                 }
             }
             catch (Exception ex)
             {
-                Logger.Error($"Error preparing event with detection unit id {fluxResponse.Header.DeviceId}: {ex.Message}",
+                Logger.Error($"Error preparing event with detection unit id {eventImage.Header.DeviceId}: {ex.Message}",
                     nameof(PrepareEvent));
                 throw;
             }
@@ -492,7 +490,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// <summary>
         ///     Retrieves the service level for the given event based on the level ID.
         /// </summary>
-        /// <param name="obj">The event object to update with the service level.</param>
+        /// <param name="omniaEvent">The event object to update with the service level.</param>
         /// <param name="levelId">
         ///     The level ID for which to retrieve the service level. This parameter is optional, and if null,
         ///     default handling will occur.
@@ -502,19 +500,19 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         ///     unsupported.
         /// </returns>
 
-        private Event GetServiceLevel(Event obj, int? levelId)
+        private Event GetServiceLevel(Event omniaEvent, int? levelId)
         {
             // The level is only written as a note. It has no effect on classification or category.
             if (levelId.HasValue)
             {
-                obj.Notes.Add($"Flux event service level {levelId.Value}");
+                omniaEvent.Notes.Add($"Flux event service level {levelId.Value}");
             }
             else
             {
                 Logger.Error("Required service level not found.", nameof(GetServiceLevel));
             }
 
-            return obj;
+            return omniaEvent;
         }
 
         /// <summary>
@@ -526,19 +524,19 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             switch (levelId)
             {
                 case 1:
-                    return 101;
+                    return (int)FluxEventType.ServiceLevel1;
                 case 2:
-                    return 102;
+                    return (int)FluxEventType.ServiceLevel2;
                 case 3:
-                    return 103;
+                    return (int)FluxEventType.ServiceLevel3;
                 case 4:
-                    return 104;
+                    return (int)FluxEventType.ServiceLevel4;
                 default:
-                    return 101;
+                    return (int)FluxEventType.ServiceLevel1;
             }
         }
 
-        private void MapEventWithMistic(Event obj, int eventType)
+        private void MapEventWithMistic(Event omniaEvent, int eventType)
         {
             // This takes the first entry for the type even if that entry is disabled. When no
             // entry exists, the fixed fallback below is used: classification "8", type 103,
@@ -547,8 +545,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
             if (selectedEventCategory != null)
             {
-                obj.Classification = new EventClassification { Id = selectedEventCategory.Severity.ToString() };
-                obj.Category = new EventCategory
+                omniaEvent.Classification = new EventClassification { Id = selectedEventCategory.Severity.ToString() };
+                omniaEvent.Category = new EventCategory
                 {
                     Type = new EventType { Id = selectedEventCategory.Type },
                     Subtype = new EventSubType { Id = selectedEventCategory.SubType }
@@ -556,8 +554,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
             }
             else
             {
-                obj.Classification = new EventClassification { Id = "8" };
-                obj.Category = new EventCategory
+                omniaEvent.Classification = new EventClassification { Id = "8" };
+                omniaEvent.Category = new EventCategory
                 {
                     Type = new EventType { Id = 103 }, Subtype = new EventSubType { Id = 1000 }
                 };
@@ -597,12 +595,12 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                     var mediaByteArray = await response.Content.ReadAsByteArrayAsync();
                     // The image bytes are stored as base64, which adds about a third in size: a 30
                     // 000-byte JPEG becomes 40 000 characters.
-                    var mediaStream = Convert.ToBase64String(mediaByteArray);
+                    var mediaBase64 = Convert.ToBase64String(mediaByteArray);
                     var attachments = new List<EventAttachment>()
                         {
                          new EventAttachment
                          {
-                            Content = mediaStream,
+                            Content = mediaBase64,
                             Name = mediaReference
                          }
 

@@ -41,13 +41,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// <param name="messageBroker"></param>
         /// <param name="statusMap"></param>
         /// <param name="assetDbRepository"></param>
-        /// <param name="requestHistoryDataDbRespository"></param>
+        /// <param name="requestHistoryDataDbRepository"></param>
         /// <param name="adapterConfig"></param>
         public TaskRecover(ITaskRecoverConfig config, ITcpClient tcpClient, IMessageBroker messageBroker, IStatusMap statusMap,
-            IAssetDbRepository assetDbRepository, IRequestHistoryDataDbRepository requestHistoryDataDbRespository, IFluxEventConfig adapterConfig) 
+            IAssetDbRepository assetDbRepository, IRequestHistoryDataDbRepository requestHistoryDataDbRepository, IFluxEventConfig adapterConfig) 
             : base(config, tcpClient, messageBroker, statusMap, assetDbRepository,adapterConfig)
         {
-            this.requestHistoryDataDbRepository = requestHistoryDataDbRespository ?? throw new ArgumentNullException(nameof(requestHistoryDataDbRepository));
+            this.requestHistoryDataDbRepository = requestHistoryDataDbRepository ?? throw new ArgumentNullException(nameof(requestHistoryDataDbRepository));
         }
 
         /// <summary>

@@ -178,10 +178,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
 
             foreach (var dataHistory in dataHistories)
             {
-                var aUapdator = statusMap.Asset.Get(new AssetExternalKey(dataHistory.ZoneId.ToString(), config.FluxSystemUID, AssetType.Lane));
+                var lane = statusMap.Asset.Get(new AssetExternalKey(dataHistory.ZoneId.ToString(), config.FluxSystemUID, AssetType.Lane));
                 // Zones without a matching lane asset are logged and left out, so the
                 // published collection can hold fewer measurements than the reply has records.
-                if (aUapdator == null)
+                if (lane == null)
                 {
                     Logger.Warn($"Unknown device {dataHistory}");
                     continue;
@@ -193,7 +193,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                     Type = MeasurementType.Sensor,
                     DataType = MeasurementDataType.Averaged,
                     MeasurementTime = endTimestamp,
-                    AssociatedAsset = aUapdator.Uid,
+                    AssociatedAsset = lane.Uid,
                     Samples = new List<Sample>
                     {
                         SampleFactory( endTimestamp, dataHistory.Confidence, period, SampleType.NumberOfVehicles, SampleUnitType.None,dataHistory.AggregatedHistory.NumVehicles),
@@ -217,7 +217,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
                     // skipped, because classIndex is only advanced after a class is added.
                     if (classIndex >= measurementClassifications.Count)
                     {
-                        Logger.Warn($"MeasurementClassification #{classIndex} not available for device {aUapdator.Uid}, skipping class!");
+                        Logger.Warn($"MeasurementClassification #{classIndex} not available for device {lane.Uid}, skipping class!");
                         continue;
                     }
                     var measurementClassification = new MeasurementClassificationData

@@ -114,7 +114,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// Any exception is logged and not rethrown. The window is emptied only after every send
         /// succeeded, so after a failed send the next flush sends its alarms again.
         /// </summary>
-        public void Flush(string AlarmsOutcomingQueue)
+        public void Flush(string alarmsOutgoingQueue)
         {
             try
             {
@@ -149,7 +149,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                                 Alarms = alarms
                             };
 
-                            alarmManagerClient.SendSnapshots(assetAlarmModel, AlarmsOutcomingQueue);
+                            alarmManagerClient.SendSnapshots(assetAlarmModel, alarmsOutgoingQueue);
                         }
 
                         Logger.Info($"{currentAlarms.Count} Alarms flushed.", nameof(Flush));

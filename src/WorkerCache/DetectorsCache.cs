@@ -72,15 +72,15 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Get a detection unit by its Id 
         /// </summary>
-        /// <param name="Id"></param>
+        /// <param name="id"></param>
         /// <returns></returns>
-        public Asset GetDetectorUnitById(int Id)
+        public Asset GetDetectorUnitById(int id)
         {
             lock (lockObj)
             {
                 // Entries were filtered by system when loaded; the same system check is applied
                 // again here, ignoring case.
-                return DetectionUnits.Values.FirstOrDefault(asset => asset.Id == Id && asset.SystemUid.ToLower() == config.SystemUID.ToLower());
+                return DetectionUnits.Values.FirstOrDefault(asset => asset.Id == id && asset.SystemUid.ToLower() == config.SystemUID.ToLower());
             }
         }
 
@@ -99,13 +99,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Get the detection unit detectors, getting the detectionUnitId
         /// </summary>
-        /// <param name="DetectionUnitId"></param>
+        /// <param name="detectionUnitId"></param>
         /// <returns></returns>
-        public List<Asset> GetDetectionUnitDetectors(int DetectionUnitId)
+        public List<Asset> GetDetectionUnitDetectors(int detectionUnitId)
         {
             lock (lockObj)
             {
-                if (this.TrafficDetectors.TryGetValue(DetectionUnitId, out var assets))
+                if (this.TrafficDetectors.TryGetValue(detectionUnitId, out var assets))
                 {
                     // Returns a new list, so callers can change it without changing the cached
                     // array.
@@ -414,12 +414,12 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Gets Asset from it's UID.
         /// </summary>
-        /// <param name="UID"></param>
+        /// <param name="uid"></param>
         /// <returns></returns>
-        public Asset GetDeviceByUID(string UID)
+        public Asset GetDeviceByUID(string uid)
         {
             // A null, empty or blank UID returns null without searching.
-            if (!String.IsNullOrWhiteSpace(UID))
+            if (!String.IsNullOrWhiteSpace(uid))
             {
                 // Reads the lazy properties, so a collection not loaded yet is loaded first.
                 if (DetectionUnits != null)
@@ -427,7 +427,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                     // Searches units first, then traffic detectors, then video detectors, then
                     // cameras; the first match wins. When nothing matches, FirstOrDefault gives a
                     // default pair whose Value is null.
-                    var unit = this.DetectionUnits.Where(x => x.Value.Uid == UID).FirstOrDefault().Value;
+                    var unit = this.DetectionUnits.Where(x => x.Value.Uid == uid).FirstOrDefault().Value;
                     if (unit != null)
                     {
                         return unit;
@@ -437,7 +437,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                 {
                     // The UID comparison here is case-sensitive, unlike the system checks
                     // elsewhere.
-                    var detector = this.TrafficDetectors.SelectMany(x => x.Value).FirstOrDefault(asset => asset.Uid == UID);
+                    var detector = this.TrafficDetectors.SelectMany(x => x.Value).FirstOrDefault(asset => asset.Uid == uid);
                     if (detector != null)
                     {
                         return detector;
@@ -445,13 +445,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
                 }
                 if (VideoBasedIncidentDetectors != null)
                 {
-                    var videoIncident = this.VideoBasedIncidentDetectors.Where(x => x.Value.Uid == UID).FirstOrDefault().Value;
+                    var videoIncident = this.VideoBasedIncidentDetectors.Where(x => x.Value.Uid == uid).FirstOrDefault().Value;
                     if (videoIncident != null)
                     {
                         return videoIncident;
                     }
                 }
-                var camera = this.Cameras.Values.FirstOrDefault(asset => asset.Uid == UID);
+                var camera = this.Cameras.Values.FirstOrDefault(asset => asset.Uid == uid);
                 if (camera != null)
                 {
                     return camera;

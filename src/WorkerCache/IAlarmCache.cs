@@ -15,6 +15,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Sends the cached alarms to the named queue.
         /// </summary>
-        void Flush(string AlarmsOutcomingQueue);
+        void Flush(string alarmsOutgoingQueue);
     }
 }

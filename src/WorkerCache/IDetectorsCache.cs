@@ -18,9 +18,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Get a detection unit by its id 
         /// </summary>
-        /// <param name="Id"></param>
+        /// <param name="id"></param>
         /// <returns></returns>
-        Asset GetDetectorUnitById(int Id);
+        Asset GetDetectorUnitById(int id);
 
         /// <summary>
         /// Get the detection unit by ext id 
@@ -31,9 +31,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Get the detectors assets
         /// </summary>
-        /// <param name="DetectionUnitId"></param>
+        /// <param name="detectionUnitId"></param>
         /// <returns></returns>
-        List<Asset> GetDetectionUnitDetectors(int DetectionUnitId);
+        List<Asset> GetDetectionUnitDetectors(int detectionUnitId);
 
         /// <summary>
         /// Get a lista of detector assets, getting the the associated detection unit Id
@@ -62,9 +62,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
         /// <summary>
         /// Check the detector unit list first, then the detectors, and at last the video-based incidents
         /// </summary>
-        /// <param name="UID"></param>
+        /// <param name="uid"></param>
         /// <returns></returns>
-        Asset GetDeviceByUID(string UID);
+        Asset GetDeviceByUID(string uid);
 
         /// <summary>
         /// Gets the flux <see cref="Asset"/> detectors.

@@ -8,9 +8,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Flux
     {
         public EventAttachment() { }
 
-        public List<Attachment> attachments { get; set; }
+        public List<Attachment> Attachments { get; set; }
 
-        public string uniqueEventId { get; set; }
+        public string UniqueEventId { get; set; }
 
         public bool IsAddedToEvent { get; set; } = false;
         

@@ -9,9 +9,9 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
         public List<FluxDevice> Devices { get; } = new List<FluxDevice>();
         public List<FluxIntegratedDataClass> Classes { get;  } = new List<FluxIntegratedDataClass>();
         public List<DataHistory> DataHistory { get; } = new List<DataHistory>();
-        public FluxResponse(byte[] Message)
+        public FluxResponse(byte[] message)
         {
-            this.Message = Message;
+            this.Message = message;
             ParseHeader();
             Parse();
         }
@@ -191,20 +191,15 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
 
         public void ParseIntegratedAndFlowData()
         {
-            int startIndex = 0;
             int expectedLength = 30; // Minimum length for header and fields up to the class count
 
-            if (startIndex + expectedLength > Message.Length)
+            if (expectedLength > Message.Length)
             {
                 return; // Not enough data, valid case
             }
 
             try
             {
-                var version = Message[startIndex]; // Version
-                DateTime time = Timestamp; // Timestamp
-                time = time.ToLocalTime();
-
                 // Parse fields
                 ZoneId = (Message[16] << 8) | Message[17];
                 Occupancy = Message[18];
@@ -225,35 +220,13 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
                 int currentIndex = 30;
                 for (int i = 0; i < NumClasses; i++)
                 {
-                    byte byte1 = Message[currentIndex];
-                    int byte2 = Message[currentIndex + 1];
-                    int numVehicles = (byte1 << 8) | byte2;   
-
-                    int byte3 = Message[currentIndex + 2];     
-
-                    byte byte4 = Message[currentIndex + 3];
-                    int byte5 = Message[currentIndex + 4];
-                    int gap = (byte4 << 8) | byte5;
-
-                    byte byte6 = Message[currentIndex + 5];
-                    int byte7 = Message[currentIndex + 6];
-                    int byte8 = Message[currentIndex + 7];
-                    int byte9 = Message[currentIndex + 8];
-                    int speedSq = (byte6 << 24) | (byte7 << 16) | (byte8 << 8) | byte9;
-
-                    byte byte10 = Message[currentIndex + 9];
-                    int byte11 = Message[currentIndex + 10];
-                    int byte12 = Message[currentIndex + 11];
-                    int byte13 = Message[currentIndex + 12];
-                    int gapSq = (byte10 << 24) | (byte11 << 16) | (byte12 << 8) | byte13;
-
                     Classes.Add(new FluxIntegratedDataClass
                     {
-                        NumVehicles = numVehicles,
-                        Speed = byte3,
-                        GapTime = gap,
-                        SpeedSq = (uint)speedSq,
-                        GapSq = (uint)gapSq
+                        NumVehicles = (Message[currentIndex] << 8) | Message[currentIndex + 1],
+                        Speed = Message[currentIndex + 2],
+                        GapTime = (Message[currentIndex + 3] << 8) | Message[currentIndex + 4],
+                        SpeedSq = (uint)((Message[currentIndex + 5] << 24) | (Message[currentIndex + 6] << 16) | (Message[currentIndex + 7] << 8) | Message[currentIndex + 8]),
+                        GapSq = (uint)((Message[currentIndex + 9] << 24) | (Message[currentIndex + 10] << 16) | (Message[currentIndex + 11] << 8) | Message[currentIndex + 12])
                     });
 
                     currentIndex += 13;
@@ -288,9 +261,8 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
             this.NumRecords = Utils.ComposeBytes(this.Message[31], this.Message[32]);
 
             var i = 33;
-            int j;
 
-            for (j = 0; j < this.NumRecords; j++)
+            for (int j = 0; j < this.NumRecords; j++)
             {
                 if (i + 23 > Message.Length)
                     throw new ArgumentException("Message does not contain enough data for a history record.");
@@ -313,12 +285,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
                 dataHistory.Headway = Utils.ComposeBytes(this.Message[i+14], this.Message[i+15]);
                 dataHistory.Density = Utils.ComposeBytes(this.Message[i+16], this.Message[i+17]);
 
-                var byte1 = (int)this.Message[i+18];
-                var byte2 = (int)this.Message[i+19];
-                var byte3 = (int)this.Message[i+20];
-                var byte4 = (int)this.Message[i+21];
-                int output = (byte1 << 24) | (byte2 << 16) | (byte3 << 8) | byte4;
-                dataHistory.HeadwaySq = (uint)output;
+                dataHistory.HeadwaySq = (uint)((this.Message[i+18] << 24) | (this.Message[i+19] << 16) | (this.Message[i+20] << 8) | this.Message[i+21]);
 
                 dataHistory.NumClasses = this.Message[i+22];
 
@@ -334,10 +301,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
                     dataHistory.DataHistoryClasses.Add(new DataHistoryClass
                     {
                         NumVehicles = (uint)Utils.ComposeBytes(this.Message[i], this.Message[i+1]),
-                        Speed = (byte)Message[i+2],
+                        Speed = Message[i+2],
                         GapTime = Utils.ComposeBytes(this.Message[i+3], this.Message[i+4]),
-                        SpeedSq = (uint)Utils.ComposeBytes(this.Message[i+5], this.Message[i+6], this.Message[i+7], this.Message[i+8]),
-                        GapSq = (uint)Utils.ComposeBytes(this.Message[i+9], this.Message[i+10], this.Message[i+11], this.Message[i+12]),
+                        SpeedSq = Utils.ComposeBytes(this.Message[i+5], this.Message[i+6], this.Message[i+7], this.Message[i+8]),
+                        GapSq = Utils.ComposeBytes(this.Message[i+9], this.Message[i+10], this.Message[i+11], this.Message[i+12]),
                     });
 
                     i += 13;
@@ -376,9 +343,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
 
         public override string ToString()
         {
-            string msg;
-
-            msg = $"\r\n\t\t\t\tFlux Response\r\n\t\t\t\tat {Timestamp},\r\n\t\t\t\tlength: {Length},\r\n\t\t\t\tlength version: {LengthVersion},\r\n\t\t\t\ttype: {ResponseType},\r\n\t\t\t\tdeviceId: {DeviceId}\r\n\t\t\t\t";
+            string msg = $"\r\n\t\t\t\tFlux Response\r\n\t\t\t\tat {Timestamp},\r\n\t\t\t\tlength: {Length},\r\n\t\t\t\tlength version: {LengthVersion},\r\n\t\t\t\ttype: {ResponseType},\r\n\t\t\t\tdeviceId: {DeviceId}\r\n\t\t\t\t";
 
             switch (ResponseType)
             {
@@ -421,6 +386,5 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
         public int NumVehicles { get; set; }
         public double Speed { get; set; }
         public double GapTime { get; set; }
-        public IntegratedDataHistory() { }
     }
 }

@@ -91,10 +91,10 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Tasks
         /// <param name="state">State</param>
         protected override void OnTimerElapsed(object state)
         {
-            var requests = new List<RequestHistoryDataDb>();
+            List<RequestHistoryDataDb> requests;
             // Only requests whose window ended before the start of the current aggregation slot
             // are handled, so a slot still being collected is never deleted or re-requested.
-            var (startTimeStamp, _) = Data.Utils.GetTimeSlot(Clock.Now, config.IntervalAggregateData);
+            var (startTimeStamp, _) = Utils.GetTimeSlot(Clock.Now, config.IntervalAggregateData);
 
             // The repository is shared with the TCP response handler, which reads and deletes
             // entries from another thread; every access takes the same lock on the repository

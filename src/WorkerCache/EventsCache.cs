@@ -61,12 +61,12 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.WorkerCache
             }
         }
 
-        public System.Collections.Generic.IEnumerable<Event> GetAllCurrentCacheEvents()
+        public IEnumerable<Event> GetAllCurrentCacheEvents()
         {
             return adapterEventsToInsert.ToList();
         }
 
-        public System.Collections.Generic.IEnumerable<Event> GetAllCurrentServerCacheEvents()
+        public IEnumerable<Event> GetAllCurrentServerCacheEvents()
         {
             // Takes the reload's lock, so a reader never sees a window half refilled.
             lock (locker)

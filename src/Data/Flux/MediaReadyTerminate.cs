@@ -75,7 +75,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data.Flux
         public MediaReadyTerminate(MediaReadyTerminate other)
         {
             if (other == null)
-                throw new ArgumentNullException("other");
+                throw new ArgumentNullException(nameof(other));
 
             // Every property, Header included, is copied by assignment from the other instance.
             this.EventId = other.EventId;

@@ -20,7 +20,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Config
         /// <summary>
         /// TCP client the task uses to reach the Flux server.
         /// </summary>
-        ITcpClient tcpClient { get; }
+        ITcpClient TcpClient { get; }
         /// <summary>
         /// System Uid of flux.
         /// </summary>

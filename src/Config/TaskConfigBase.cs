@@ -42,6 +42,6 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Config
         /// <summary>
         /// Not bound from configuration: the task is handed its TCP client.
         /// </summary>
-        public ITcpClient tcpClient { get; }
+        public ITcpClient TcpClient { get; }
     }
 }

@@ -222,11 +222,11 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
                 {
                     Classes.Add(new FluxIntegratedDataClass
                     {
-                        NumVehicles = (Message[currentIndex] << 8) | Message[currentIndex + 1],
+                        NumVehicles = Utils.ComposeBytes(Message[currentIndex], Message[currentIndex + 1]),
                         Speed = Message[currentIndex + 2],
-                        GapTime = (Message[currentIndex + 3] << 8) | Message[currentIndex + 4],
-                        SpeedSq = (uint)((Message[currentIndex + 5] << 24) | (Message[currentIndex + 6] << 16) | (Message[currentIndex + 7] << 8) | Message[currentIndex + 8]),
-                        GapSq = (uint)((Message[currentIndex + 9] << 24) | (Message[currentIndex + 10] << 16) | (Message[currentIndex + 11] << 8) | Message[currentIndex + 12])
+                        GapTime = Utils.ComposeBytes(Message[currentIndex + 3], Message[currentIndex + 4]),
+                        SpeedSq = Utils.ComposeBytes(Message[currentIndex + 5], Message[currentIndex + 6], Message[currentIndex + 7], Message[currentIndex + 8]),
+                        GapSq = Utils.ComposeBytes(Message[currentIndex + 9], Message[currentIndex + 10], Message[currentIndex + 11], Message[currentIndex + 12])
                     });
 
                     currentIndex += 13;
@@ -285,7 +285,7 @@ namespace Braroro.Elvovia.TC.Omnia.FluxAdapter.Data
                 dataHistory.Headway = Utils.ComposeBytes(this.Message[i+14], this.Message[i+15]);
                 dataHistory.Density = Utils.ComposeBytes(this.Message[i+16], this.Message[i+17]);
 
-                dataHistory.HeadwaySq = (uint)((this.Message[i+18] << 24) | (this.Message[i+19] << 16) | (this.Message[i+20] << 8) | this.Message[i+21]);
+                dataHistory.HeadwaySq = Utils.ComposeBytes(this.Message[i+18], this.Message[i+19], this.Message[i+20], this.Message[i+21]);
 
                 dataHistory.NumClasses = this.Message[i+22];
 
